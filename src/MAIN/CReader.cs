@@ -82,8 +82,6 @@ namespace SpreadsheetApp
             }
             m_nAreaDispMap = null;
             m_nAreaCmpMap = null;
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(m_Proj);
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(m_Sys);
             m_Sys = null;
             m_Proj = null;
             m_xlFile = null;
@@ -341,8 +339,6 @@ namespace SpreadsheetApp
                             {
 
                                 icSet.Commit();
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(icCompObject);
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(icSet);
                                 icCompObject = null;
                                 icSet = null;
                                 AddHandleRefresh = false;
@@ -350,10 +346,8 @@ namespace SpreadsheetApp
 
                             }
                             objCmp = m_nUserTagDictionary[strUserTag.Trim()];
-                            icCompObject = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
-                            icSet = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+                            icCompObject = new ICObject();
+                            icSet = new ICObject();
 
                             AddHandleRefresh = InstantiateBulkSetObject(ref icCompObject, ref icSet, nClass, objCmp.Area, objCmp.ObjectName, bCreateNew);
 
@@ -386,8 +380,7 @@ namespace SpreadsheetApp
                         }
                         if (!bHasError && AddHandleRefresh)
                         {
-                            ICObject icBulk = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                                   new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+                            ICObject icBulk = new ICObject();
                             InstantiateEntry(ref icBulk, ref icSet, nClass, objModel, bCreateNew);
                             if (bDeleteExisting)
                             {
@@ -400,7 +393,6 @@ namespace SpreadsheetApp
                                 else if (bDeleteExisting)
                                     icBulk.Delete();
                             }
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(icBulk);
                             icBulk = null;
                         }
                         strRefUserTag = strUserTag;
@@ -428,8 +420,6 @@ namespace SpreadsheetApp
                 if (useExist && nAdded > 0 && AddHandleRefresh)
                 {
                     icSet.Commit();
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(icCompObject);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(icSet);
                     icCompObject = null;
                     icSet = null;
                     AddHandleRefresh = false;
@@ -562,10 +552,8 @@ namespace SpreadsheetApp
             int numRows = 0;
             int rowsToProcess = nDataSet.Tables[0].Rows.Count;
             int nProgBarInit = nProgress;
-            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theReportGroupTitle = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
-            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot aSlot = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
+            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theReportGroupTitle = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
+            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot aSlot = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
             XlsFile xlsFile = m_xlFile;
             xlsFile.ActiveSheetByName = "AREAS";
             int NameCol = 0;
@@ -593,8 +581,7 @@ namespace SpreadsheetApp
                     strAction = (string)r["Action"];
                 if (r["ArReportGroupTitle"] != System.DBNull.Value)
                     strReportGrpTitle = (string)r["ArReportGroupTitle"];
-                ICObject icCompObject = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+                ICObject icCompObject = new ICObject();
 
                 if (string.Compare(strAction, ACTION_MODE[0], true) == 0)
                 {
@@ -647,13 +634,10 @@ namespace SpreadsheetApp
 
                 }
                 if (icCompObject.IsValid) icCompObject.Commit();
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(icCompObject);
                 icCompObject = null;
             }
             nDataSet.Dispose();
             nDataSet = null;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(theReportGroupTitle);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(aSlot);
             theReportGroupTitle = null;
             aSlot = null;
         }
@@ -672,15 +656,13 @@ namespace SpreadsheetApp
             string strUserTag, string strObjectName, DataRow dr, int nCurRow)
         {
             if (string.Compare(strObjectName, string.Empty, true) == 0) strObjectName = strUserTag;
-            ICObject icObject = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+            ICObject icObject = new ICObject();
             if (InstantiateObject(ref icObject, strModel, strParentArea, strUserTag, false, true))
                 SetValues(dr, ref icObject);
             AppendUserTagDictionary(strModel, strItemDesc, strParentArea, strUserTag, icObject.ObjectName);
             XlsFile xlsFile = m_xlFile;
             xlsFile.ActiveSheetByName = strModel;
             xlsFile.SetCellValue(nCurRow + 5, 6, icObject.ObjectName);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icObject);
             icObject = null;
 
         }
@@ -694,13 +676,11 @@ namespace SpreadsheetApp
         void CreateBlk(string strUserTag, BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType icClassId, DataRow dr)
         {
             CObject objCmp = (CObject)m_nUserTagDictionary[strUserTag.Trim()];
-            ICObject icBulk = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+            ICObject icBulk = new ICObject();
             string strColName = string.Empty, strRefUserTag = string.Empty;
             object objKey = null;
             if (InstantiateBulkObject(ref icBulk, icClassId, objCmp.Area, objCmp.ObjectName, "", objKey, false, true))
                 SetValues(dr, ref icBulk);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icBulk);
             icBulk = null;
             objCmp = null;
         }
@@ -720,10 +700,8 @@ namespace SpreadsheetApp
         {
             if (string.Compare(strObjectName, strItemDesc, true) == 0) strObjectName = strItemDesc;
             
-            ICObject icObject = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+            ICObject icObject = new ICObject();
             if (InstantiateObject(ref icObject, null, strParentArea, strObjectName, false, false)) SetValues(dr, ref icObject);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icObject);
             icObject = null;
             
         }
@@ -739,11 +717,9 @@ namespace SpreadsheetApp
             CObject objCmp = (CObject)m_nUserTagDictionary[strUserTag.Trim()];
             string strColName = string.Empty, strRefUserTag = string.Empty;
             object objKey = null;
-            ICObject icBulk = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+            ICObject icBulk = new ICObject();
             if (InstantiateBulkObject(ref icBulk, icClassId, objCmp.Area, objCmp.ObjectName, "", objKey, false, false))
                 SetValues(dr, ref icBulk);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icBulk);
             icBulk = null;
             objCmp = null;
         }
@@ -762,10 +738,8 @@ namespace SpreadsheetApp
             string strUserTag, string strObjectName, DataRow dr)
         {
             if (string.Compare(strObjectName, strItemDesc, true) == 0) strObjectName = strItemDesc;
-            ICObject icObject = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+            ICObject icObject = new ICObject();
             if (InstantiateObject(ref icObject, null, strParentArea, strObjectName, true, false)) icObject.Delete();
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icObject);
             icObject = null;
         }
 
@@ -780,11 +754,9 @@ namespace SpreadsheetApp
             CObject objCmp = (CObject)m_nUserTagDictionary[strUserTag.Trim()];
             string strColName = string.Empty, strRefUserTag = string.Empty;
             object objKey = null;
-            ICObject icBulk = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+            ICObject icBulk = new ICObject();
             if (InstantiateBulkObject(ref icBulk, icClassId, objCmp.Area, objCmp.ObjectName, "", objKey, true, false))
                 icBulk.Delete();
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icBulk);
             icBulk = null;
             objCmp = null;
         }
@@ -797,14 +769,10 @@ namespace SpreadsheetApp
             objImplCont = m_Proj;
             objClassType = BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType.icClassProjectArea;
             object nObjectType = BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType.icClassProjectComponent;
-            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theReportGroupTitle = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
-            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theReportGroupNumber = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
-            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theAreaType = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
-            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theAreaTitle = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
+            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theReportGroupTitle = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
+            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theReportGroupNumber = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
+            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theAreaType = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
+            BelneLia.Interop.AspenIcarus.ICAPICOM.Slot theAreaTitle = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
 
             BelneLia.Interop.AspenIcarus.ICAPICOM.ICObjects icObjects = (ICObjects)(m_Proj.Areas);
             m_AreaDictionary = new Dictionary<string, CAreaObject>();
@@ -863,20 +831,12 @@ namespace SpreadsheetApp
                         li.Add(o11.ObjectName);
                         m_nAreaCmpMap.Add(o1.ObjectName, li);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(o11);
                     o11 = null;
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(icObj);
                 icObj = null;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(o1);
                 o1 = null;
                 o = null;
             }
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icObjects);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(theReportGroupTitle);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(theReportGroupNumber);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(theAreaType);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(theAreaTitle);
 
             icObjects = null;
             theReportGroupTitle = null;
@@ -930,10 +890,8 @@ namespace SpreadsheetApp
                         MessageBox.Show(ex.Message);
                     }
                 }
-                m_Sys = (BelneLia.Interop.AspenIcarus.ICAPICOM.System)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("28C1B2C1-3FEE-4DD4-A6DD-4600DF00EC56")));
-                m_Proj = (BelneLia.Interop.AspenIcarus.ICAPICOM.Project)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("15E195CC-F276-4EB0-B6C4-CE42EE8EE5DE")));
+                m_Sys = new BelneLia.Interop.AspenIcarus.ICAPICOM.System();
+                m_Proj = new BelneLia.Interop.AspenIcarus.ICAPICOM.Project();
 
                 m_Sys.Initialize();
                 m_Sys.Login("Example User", out nNumCoID);
@@ -1317,8 +1275,7 @@ namespace SpreadsheetApp
             object classObjectName = strObjectName;
             object nVar = null;
 
-            ICObject icAreaObject = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+            ICObject icAreaObject = new ICObject();
             string obn = strParentArea;
             if (m_nAreaCmpMap.ContainsKey(obn))
             {
@@ -1367,7 +1324,6 @@ namespace SpreadsheetApp
                     m_nAreaCmpMap[icAreaObject.ObjectName] = li;
                 }
             }
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icAreaObject);
             icAreaObject = null;
             return true;
         }
@@ -1388,8 +1344,7 @@ namespace SpreadsheetApp
         {
             object nVar = null, pvtParameter = null, objImplCont = null;
             object objClassType = icClassId;
-            ICObject icObj = (ICObject)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("27DAFBB8-28A6-49DB-B54B-19B07448E45B")));
+            ICObject icObj = new ICObject();
 
             if (!InstantiateObject(ref icObj, null, strParentArea, strComp, false, false))
                 return false;
@@ -1400,7 +1355,6 @@ namespace SpreadsheetApp
                 icObject.Create(ref pvtParameter, ref objClassType, ref objImplCont, ref nVar);
             else
                 icObject.Open(ref pvtParameter, ref objClassType, ref objImplCont, ref nVar);
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(icObj);
             icObj = null;
 
             return icObject.IsValid;
@@ -1500,10 +1454,8 @@ namespace SpreadsheetApp
             {
                 object objKey = null, objParentContainer = null;
                 double pType = 0.0, pValue = 0.0;
-                var obj = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
-                var obj2 = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
+                var obj = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
+                var obj2 = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
                 obj2.Value = objValue;
                 if (double.TryParse((string)objValue, out pValue))
                     pValue = double.Parse((string)objValue);
@@ -1541,13 +1493,9 @@ namespace SpreadsheetApp
                         iObj = null;
                         break;
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(iObj);
                     iObj = null;
 
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(objEntrySpecsObj);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(obj2);
                 objEntrySpecsObj = null;
                 obj = null;
                 obj2 = null;
@@ -1567,8 +1515,7 @@ namespace SpreadsheetApp
 
             foreach (DataColumn dc in dr.Table.Columns)
             {
-                BelneLia.Interop.AspenIcarus.ICAPICOM.Slot aSlot = (BelneLia.Interop.AspenIcarus.ICAPICOM.Slot)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    new Guid("D8335D93-3782-478A-BF87-EE695FE1C81F")));
+                BelneLia.Interop.AspenIcarus.ICAPICOM.Slot aSlot = new BelneLia.Interop.AspenIcarus.ICAPICOM.Slot();
                 aSlot.Clear();
                 if (string.Compare(dc.ColumnName, this.HEADERS[0]) != 0 &&
                     string.Compare(dc.ColumnName, "Action") != 0)
@@ -1590,7 +1537,6 @@ namespace SpreadsheetApp
                     {
                         if (icObject[dc.ColumnName] != null) icObject.DeleteAttribute(dc.ColumnName);
 
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(aSlot);
                         aSlot = null;
                         dc.Dispose();
                         continue;
@@ -1613,7 +1559,6 @@ namespace SpreadsheetApp
                         icObject.DeleteAttribute(dc.ColumnName);
 
                        icObject[dc.ColumnName] = aSlot;
-                       System.Runtime.InteropServices.Marshal.ReleaseComObject(aSlot);
                         aSlot = null;
 
                         dc.Dispose();
@@ -1639,7 +1584,6 @@ namespace SpreadsheetApp
                         }
                     }
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(aSlot);
                 aSlot = null;
                 dc.Dispose();
             }

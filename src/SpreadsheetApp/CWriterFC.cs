@@ -16,7 +16,6 @@ using Workbook = Microsoft.Office.Interop.Excel.Workbook;
 using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
 
 using FlexCel.Core;
-using FlexCel.Render;
 using FlexCel.XlsAdapter;
 
 namespace SpreadsheetApp
@@ -580,7 +579,6 @@ namespace SpreadsheetApp
                         }
                         if (icSlot != null)
                         {
-                            Marshal.ReleaseComObject(icSlot);
                             icSlot = null;
                         }
 
@@ -588,25 +586,21 @@ namespace SpreadsheetApp
                     }
                     if (icObject != null)
                     {
-                        Marshal.ReleaseComObject(icObject);
                         icObject = null;
                     }
                 }
                 if (icRefTagSlot != null)
                 {
-                    Marshal.ReleaseComObject(icRefTagSlot);
                     icRefTagSlot = null;
                 }
 
                 if (icUserTagSlot != null)
                 {
-                    Marshal.ReleaseComObject(icUserTagSlot);
                     icUserTagSlot = null;
                 }
 
                 if (icRptGroupSlot != null)
                 {
-                    Marshal.ReleaseComObject(icRptGroupSlot);
                     icRptGroupSlot = null;
                 }
 
@@ -652,8 +646,6 @@ namespace SpreadsheetApp
                 m_MainForm.ShowProgress(nProgress, string.Format("Writing sheet: {0} ({1:D}/{2:D})", sSheetName, nCurBulk, nObjects));
                 if (icEntryObj.Open(ref UserTagData, ref AttributeUnits, ref ParentObject, ref AttributeValues) == 0)
                 {
-                    if (icEntryObj != null)
-                        Marshal.ReleaseComObject(icEntryObj);
                     continue;
                 }
                 int cellCol = nCol;
@@ -701,18 +693,15 @@ namespace SpreadsheetApp
                 nOffset = nOffset + 1;
                 if (icSlot != null)
                 {
-                    Marshal.ReleaseComObject(icSlot);
                     icSlot = null;
                 }
                 if (icEntryObj != null)
                 {
-                    Marshal.ReleaseComObject(icEntryObj);
                     continue;
                 }
             }
             if (icEntries != null)
             {
-                Marshal.ReleaseComObject(icEntries);
                 icEntries = null;
             }
             return true;
@@ -1380,7 +1369,7 @@ namespace SpreadsheetApp
             m_xlFile.SetCellFromString(nEndRow + 2, 1, "CONTENTS");
             m_xlFile.SetCellFormat(nEndRow + 2, 1, nEndRow + 2, 2, m_HyperLink);
             THyperLink hLinkWksht = new THyperLink(THyperLinkType.CurrentWorkbook, "", "Back to contents", "", "'CONTENTS'!A1");
-            m_xlFile.AddHyperLink(new TXlsCellRange(nEndRow + 2, 1, nEndRow, 1), hLinkWksht);
+            m_xlFile.AddHyperLink(new TXlsCellRange(nEndRow + 2, 1, nEndRow + 2, 1), hLinkWksht);
 
             if (bInstallation)
             {
@@ -1776,7 +1765,6 @@ namespace SpreadsheetApp
                 xlApp.DisplayAlerts = false;
                 if (xlWork != null)
                 {
-                    iTmp = System.Runtime.InteropServices.Marshal.FinalReleaseComObject(m_DefWSh);
 
                     if (string.Compare(strFile, "", true) != 0)
                         xlWork.SaveAs(strFile, Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLWorkbook,
@@ -1784,7 +1772,6 @@ namespace SpreadsheetApp
                                         Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,
                                         Missing, Missing, Missing, Missing, Missing);
                     xlWork.Close(false, Missing, Missing);
-                    iTmp = System.Runtime.InteropServices.Marshal.FinalReleaseComObject(m_Wbk);
                     xlWork = null;
                 }
 
@@ -1800,7 +1787,6 @@ namespace SpreadsheetApp
                     xlApp.Quit();
                 return;
             }
-            iTmp = System.Runtime.InteropServices.Marshal.FinalReleaseComObject(m_App);
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
@@ -1931,8 +1917,7 @@ namespace SpreadsheetApp
             {
                 try
                 {
-                    Type Tmcxlapp = Type.GetTypeFromProgID("Excel.Application", true);
-                    this.m_App = Activator.CreateInstance(Tmcxlapp);
+                    this.m_App = new Application();
                 }
                 catch (Exception eXx)
                 {

@@ -1069,6 +1069,7 @@ namespace SpreadsheetApp
             // set binding source properties
             dv_Error.AllowUserToDeleteRows = false;           
             dv_Error.ReadOnly = true;
+            bsDataSource.DataSource = m_ErrDS.Tables[cbError.SelectedIndex];   // Mono's grid makes its columns only when bound to a filled source
             dv_Error.DataSource = bsDataSource;
 
             switch (cbError.SelectedIndex)

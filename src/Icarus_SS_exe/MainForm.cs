@@ -135,6 +135,13 @@ namespace SpreadsheetApp
 
                 InitializeComponent();
 
+                // Mono raises no HelpRequested for F1 as Windows does: hand the key on
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    this.KeyPreview = true;
+                    this.KeyDown += delegate(object sender, KeyEventArgs e) { if (e.KeyCode == Keys.F1) OnHelpRequested(new HelpEventArgs(MousePosition)); };
+                }
+
                 // treeview
                 PopulateTreeView();
 

@@ -156,7 +156,14 @@ namespace FlexCel.XlsAdapter
         public override string ActiveSheetByName
         {
             get { return m_Sheet.Name; }
-            set { m_Sheet = m_Book.Worksheet(GetSheetIndex(value)); }
+            set
+            {
+                // a workbook without that sheet keeps its active sheet: CReader learns from
+                // GetSheetIndex("AREAS", true) that it did not make the workbook
+                int index = GetSheetIndex(value, false);
+                if (index > 0)
+                    m_Sheet = m_Book.Worksheet(index);
+            }
         }
 
         /// <summary>Name of the active sheet.</summary>

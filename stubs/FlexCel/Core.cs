@@ -264,49 +264,33 @@ namespace FlexCel.Core
     {
         public THyperLink(THyperLinkType linkType, string text, string description, string targetFrame, string textMark)
         {
-            LinkType = linkType;
-            Text = text;
             Description = description;
-            TargetFrame = targetFrame;
             TextMark = textMark;
         }
 
-        public THyperLinkType LinkType { get; set; }
-        public string Text { get; set; }
         public string Description { get; set; }
-        public string TargetFrame { get; set; }
         public string TextMark { get; set; }
     }
 
     /// <summary>
-    /// Where a comment box sits: from (Row1, Col1) to (Row2, Col2).  The offsets inside
-    /// those cells are kept but not used.
+    /// Where a comment box sits: from (Row1, Col1) to (Row2, Col2); the offsets inside
+    /// those cells are not used.
     /// </summary>
     public class TClientAnchor
     {
         public TClientAnchor(TFlxAnchorType anchorType, int row1, int dy1, int col1, int dx1,
                              int row2, int dy2, int col2, int dx2)
         {
-            AnchorType = anchorType;
             Row1 = row1;
-            Dy1 = dy1;
             Col1 = col1;
-            Dx1 = dx1;
             Row2 = row2;
-            Dy2 = dy2;
             Col2 = col2;
-            Dx2 = dx2;
         }
 
-        public TFlxAnchorType AnchorType { get; set; }
         public int Row1 { get; set; }
-        public int Dy1 { get; set; }
         public int Col1 { get; set; }
-        public int Dx1 { get; set; }
         public int Row2 { get; set; }
-        public int Dy2 { get; set; }
         public int Col2 { get; set; }
-        public int Dx2 { get; set; }
     }
 
     public class TImageProperties

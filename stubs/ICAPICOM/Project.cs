@@ -13,7 +13,6 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
     public class System
     {
         private bool m_bInitialized;
-        private string m_strUser;
         private string m_strKeyCode;
 
         /// <summary>
@@ -27,7 +26,6 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
 
         public int Login(string bstrUser, out int pnStatus)
         {
-            m_strUser = bstrUser;
             pnStatus = m_bInitialized ? 1 : 0;
             return pnStatus;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
@@ -419,6 +420,14 @@ namespace SpreadsheetApp.Tests
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
                 PageSettings page = new PageSettings();
+                if (!page.PrinterSettings.IsValid)
+                {
+                    // Mono gives a page's paper only for a printer that CUPS lists: list one where none is
+                    Type unix = typeof(PageSettings).Assembly.GetType("System.Drawing.Printing.PrintingServicesUnix");
+                    unix.GetField("cups_installed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+                    ((Hashtable)unix.GetField("installed_printers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))["none"] = null;
+                    typeof(PrinterSettings).GetField("printer_name", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page.PrinterSettings, "none");
+                }
                 page.PaperSize = paper;
                 Rectangle bounds = new Rectangle(0, 0, paper.Width, paper.Height);
                 PrintPageEventArgs e = new PrintPageEventArgs(graphics, bounds, bounds, page);

@@ -107,13 +107,11 @@ namespace FlexCel.Core
             Name = name;
             NameSheetIndex = nameSheetIndex;
             SheetIndex = sheetIndex;
-            Options = options;
         }
 
         public string Name { get; set; }
         public int NameSheetIndex { get; set; }
         public int SheetIndex { get; set; }
-        public int Options { get; set; }
     }
 
     public class TCellAddress

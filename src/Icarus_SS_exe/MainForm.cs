@@ -833,6 +833,7 @@ namespace SpreadsheetApp
 
                         // set default view for error tab
                         cb_Error.SelectedIndex = 0;
+                        cb_ErrSelectedIndexChanged(cb_Error, EventArgs.Empty);
 
                         // select the error tab
                         maintabcontrol.SelectedTab = tab_Error;
@@ -846,6 +847,7 @@ namespace SpreadsheetApp
 
                         // set default view for error tab
                         cb_Error.SelectedIndex = 1;
+                        cb_ErrSelectedIndexChanged(cb_Error, EventArgs.Empty);
 
                         // select the error tab
                         maintabcontrol.SelectedTab = tab_Error;
@@ -1013,6 +1015,7 @@ namespace SpreadsheetApp
                         maintabcontrol.Controls.Add(tab_Error);
                         // set default view for error tab
                         cb_Error.SelectedIndex = 0;
+                        cb_ErrSelectedIndexChanged(cb_Error, EventArgs.Empty);
                         // select the error tab
                         maintabcontrol.SelectedTab = tab_Error;
 
@@ -1032,6 +1035,7 @@ namespace SpreadsheetApp
                                 maintabcontrol.Controls.Add(tab_Error);
                                 // set default view for error tab
                                 cb_Error.SelectedIndex = 1;
+                                cb_ErrSelectedIndexChanged(cb_Error, EventArgs.Empty);
                                 // select the error tab
                                 maintabcontrol.SelectedTab = tab_Error;
 
@@ -1319,6 +1323,12 @@ namespace SpreadsheetApp
 
         private void printErrorDataGrid_PrintPage(object sender, PrintPageEventArgs e)
         {          
+            // Mono prints text in points and lines in the page unit: draw both in points, 1/100 inch each
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                e.Graphics.PageUnit = GraphicsUnit.Point;
+                e.Graphics.ScaleTransform(0.72f, 0.72f);
+            }
             int intProductRow = 30;     //Row
             int intProductCol = 30;     //Col
             int intProductWidthTotal = e.PageSettings.PaperSize.Width - (2 * intProductCol);

@@ -139,7 +139,7 @@ namespace SpreadsheetApp
                 if (Type.GetType("Mono.Runtime") != null)
                 {
                     this.KeyPreview = true;
-                    this.KeyDown += delegate(object sender, KeyEventArgs e) { if (e.KeyCode == Keys.F1) OnHelpRequested(new HelpEventArgs(MousePosition)); };
+                    this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.MainForm_KeyDown);
                 }
 
                 // treeview
@@ -899,6 +899,13 @@ namespace SpreadsheetApp
             _help.DisplayHTMLHelp(helpPath);
         }
 
+        // F1 under Mono: the help of the tab shown, as HelpRequested gives it on Windows
+        private void MainForm_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.F1)
+                OnHelpRequested(new HelpEventArgs(MousePosition));
+        }
+
         private void chk_bx_RemSelections_CheckedChanged(object sender, System.EventArgs e)
         {
             if (m_RememberSel && !chk_bx_RemSelections.Checked)
@@ -1080,7 +1087,8 @@ namespace SpreadsheetApp
             // set binding source properties
             dv_Error.AllowUserToDeleteRows = false;           
             dv_Error.ReadOnly = true;
-            bsDataSource.DataSource = m_ErrDS.Tables[cbError.SelectedIndex];   // Mono's grid makes its columns only when bound to a filled source
+            // Mono's grid makes its columns only when bound to a filled source
+            bsDataSource.DataSource = m_ErrDS.Tables[cbError.SelectedIndex];
             dv_Error.DataSource = bsDataSource;
 
             switch (cbError.SelectedIndex)

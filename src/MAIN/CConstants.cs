@@ -4,24 +4,20 @@ using System.Linq;
 namespace SpreadsheetApp
 {
     /// <summary>
-    /// Indexes of the frozen columns B-F of a component worksheet.
+    /// Indexes of frozen columns B-F of a component worksheet, in FRZ_COLS_NAMES.
     /// </summary>
     internal enum EAttribCols
     {
-        eAction = 0,
-        eItemDescription,
-        eArea,
-        eUserTag,
-        eDescription
+        eArea = 2,
+        eDescription = 4
     }
 
     /// <summary>
-    /// Indexes of the frozen columns B-C of an installation bulk worksheet.
+    /// Index of frozen column C of an installation bulk worksheet, in FRZ_INST_COLS_NAMES.
     /// </summary>
     internal enum EInstAttribCols
     {
-        eAction = 0,
-        eParentCompUsertag
+        eParentCompUsertag = 1
     }
 
     /// <summary>

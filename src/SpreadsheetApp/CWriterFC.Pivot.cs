@@ -16,8 +16,6 @@ namespace SpreadsheetApp
     /// </summary>
     internal partial class CWriterFC
     {
-        private const string INS_BULK_SHEET = "Instrumentation bulk items";
-        private const string INS_PIVOT_DATA = "INS_PIVOT_DATA";
         private const string INS_PIVOT_TABLE = "INS_PIVOT_TABLE";
 
         /// <summary>
@@ -29,18 +27,16 @@ namespace SpreadsheetApp
         {
             try
             {
-                if (!string.IsNullOrEmpty(strFile))
-                    m_strFilePath = strFile;
                 if (!IsExcelPresent() || !xl_Initialize())
                     return;
 
                 Workbook xlWork = (Workbook)m_Wbk;
-                Worksheet xlSheet = (Worksheet)xlWork.Worksheets[INS_BULK_SHEET];
+                Worksheet xlSheet = (Worksheet)xlWork.Worksheets["Instrumentation bulk items"];
                 m_DefWSh = xlSheet;
 
                 Range rgDest = (Range)xlSheet.Cells[m_nPivotRow, m_nPivotCol];
                 PivotCache xlCache = xlWork.PivotCaches().Create(Microsoft.Office.Interop.Excel.XlPivotTableSourceType.xlDatabase,
-                                                                 INS_PIVOT_DATA, Type.Missing);
+                                                                 "INS_PIVOT_DATA", Type.Missing);
                 PivotTable xlPivot = xlCache.CreatePivotTable(rgDest, INS_PIVOT_TABLE, Type.Missing, Type.Missing);
 
                 PivotFields xlFields = (PivotFields)xlPivot.PivotFields(Type.Missing);

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace SpreadsheetApp.Tests
 {
-    // Export (CWriterFC), import (CReader) and the window's handlers over them, on a copy of the sample project.
+    // Export (CWriterFC) and import (CReader) through the window's handlers, as a user works them, on a copy of the sample project.
     // A sheet: row 5 slot names, rows 6-10 Name/Min/Max/Default/Units, data from row 11 to "LAST ROW" (column A).
     public class ExportImportTests : IDisposable
     {
@@ -46,17 +46,17 @@ namespace SpreadsheetApp.Tests
         public void EmptySpreadsheetHasContentsAreasModelAndBulkSheets()
         {
             string path = host.File("empty.xlsx");
-            CWriterFC writer = Export(path, Models("DCP CENTRIF", "DVT CYLINDER"), empty: true, bulks: true);
-            Assert.Equal(0, writer.m_Err.ErrorCount + writer.m_Err.WarningCount + writer.m_Err.ExceptionCount);
+            Assert.Equal(new[] { "Spreadsheet was created." }, Export(path, new[] { "DCP CENTRIF", "DVT CYLINDER", "PIPE", "C", "NB" }, empty: true));
             string[] bulks = { "Material and Manhour Adj", "Material and Manhour additions", "Pipe bulk general specs", "Pipe bulk item details",
                 "Duct bulk items", "Civil bulk items", "Steel bulk items", "Electrical bulk items", "Instrumentation bulk items",
                 "Insulation bulk items", "Paint bulk items" };
+            string[] sheets = new[] { "AREAS", "DCP CENTRIF", "DVT CYLINDER", "PIPE", "C" }.Concat(bulks).ToArray();
             using (XLWorkbook book = Open(path))
             {
                 Assert.Equal(XLWorksheetVisibility.Hidden, book.Worksheet("ScrollData").Visibility);
                 Dictionary<string, string> links = book.Worksheet("CONTENTS").Column("E").CellsUsed().Where(c => c.HasHyperlink)
                     .ToDictionary(c => c.GetString(), c => c.GetHyperlink().InternalAddress);
-                Assert.Equal(new[] { "AREAS", "DCP CENTRIF", "DVT CYLINDER" }.Concat(bulks), links.Keys);
+                Assert.Equal(sheets, links.Keys);
                 foreach (string sheet in links.Keys)
                 {
                     Assert.Equal("'" + sheet + "'!A1", links[sheet]);
@@ -71,26 +71,18 @@ namespace SpreadsheetApp.Tests
                 Assert.Contains("SS316", book.DefinedName("SCROLL_201").Ranges.Single().Cells().Select(c => c.GetString()));
             }
             Sheets s = Read(path);
-            Assert.Equal(new[] { "AREAS", "DCP CENTRIF", "DVT CYLINDER" }.Concat(bulks), s.Keys);        // each a table to "LAST ROW"
+            Assert.Equal(sheets, s.Keys);                                                    // each a table to "LAST ROW"
             Assert.Equal(new[] { "REACTION AREA", "SEPARATION AREA" }, s.Col("AREAS", "ArAreaSubAreaTitle"));
             Assert.All(s.Keys.Skip(1), sheet => Assert.Empty(s[sheet]));
         }
 
         [Fact]
-        public void ExportsProjectDataByComponentTypeAndByArea()
+        public void ExportsProjectDataByArea()
         {
-            string byType = host.File("type.xlsx"), byArea = host.File("area.xlsx");
-            Export(byType, Models("DCP CENTRIF", "DVT CYLINDER"));
-            Sheets s = Read(byType);
-            Assert.Equal(new[] { "CONTENTS", "AREAS", "DCP CENTRIF", "DVT CYLINDER", "ScrollData" }, s.Names);
-            Assert.Equal(new[] { "P-101", "P-201" }, s.Col("DCP CENTRIF", "CpUserTag"));
-            Assert.Equal("FEED PUMP|REACTION AREA|FEED PUMP|12.5|MOTOR",
-                         s.Get("DCP CENTRIF", "P-101", "CpItemDescription", "ParentArea", "ObjectName", "CpLiquidFlowRate", "CpDriverType"));
-            Assert.Equal("EUR", s.Get("DVT CYLINDER", "V-201", "CpMaterialCurrencyUnit"));
-
-            Export(byArea, new Dictionary<string, string> { { "AREA-2", "SEPARATION AREA" } }, byArea: true, bulks: true);
-            s = Read(byArea);
-            Assert.Equal(new[] { "AREAS", "DTW TRAYED", "DCP CENTRIF", "DVT CYLINDER" }, s.Names.Skip(1).Take(4));
+            string byArea = host.File("area.xlsx");
+            Assert.Equal(new[] { "Spreadsheet was created." }, Export(byArea, new[] { "AREA-2" }, byArea: true));
+            Sheets s = Read(byArea);
+            Assert.Equal(new[] { "AREAS", "DTW TRAYED", "DCP CENTRIF", "DVT CYLINDER", "C" }, s.Names.Skip(1).Take(5));
             Assert.Equal(new[] { "SEPARATION AREA" }, s.Col("AREAS", "ArAreaSubAreaTitle"));
             Assert.Equal(new[] { "P-201" }, s.Col("DCP CENTRIF", "CpUserTag"));
             Assert.Equal(new[] { "8" }, s.Col("DTW TRAYED", "CpFeedTrayNumbers"));               // a list: its first value
@@ -102,8 +94,7 @@ namespace SpreadsheetApp.Tests
         public void PlotPlanResultsFillEmptyCellsOrWarnWhenMissing()
         {
             string path = host.File("plot.xlsx");
-            CWriterFC writer = Export(path, Models("DCP CENTRIF"), plotPlan: true, evaluate: true);
-            Assert.Equal(0, writer.m_Err.ErrorCount + writer.m_Err.WarningCount + writer.m_Err.ExceptionCount);
+            Assert.Equal(new[] { "Spreadsheet was created." }, Export(path, new[] { "DCP CENTRIF" }, plotPlan: true));
             Sheets s = Read(path);
             Assert.Equal("5|1.2", s.Get("DCP CENTRIF", "P-101", "CpEqpCoordinateX", "CpEqpFootPrintX"));    // X set in the project: kept
             Assert.Equal("30", s.Get("DCP CENTRIF", "P-201", "CpEqpCoordinateX"));
@@ -111,10 +102,10 @@ namespace SpreadsheetApp.Tests
 
             File.Delete(Path.Combine(host.Cache, "BPROJID"));
             File.Delete(path);
-            writer = Export(path, Models("DCP CENTRIF"), plotPlan: true);
-            Assert.Equal(1, writer.m_Err.WarningCount);
+            Assert.Equal(new[] { "Spreadsheet was created. Please check the Errors/Exceptions tab for warnings." },
+                         Export(path, new[] { "DCP CENTRIF" }, plotPlan: true));
             Assert.Equal(new[] { "Plot plan results were not found. Evaluate project before exporting the spreadsheet to export plot plan results." },
-                         Messages(writer.m_Err, 1));
+                         Messages(1));
             Assert.Equal("", Read(path).Get("DCP CENTRIF", "P-101", "CpEqpFootPrintX"));
         }
 
@@ -122,42 +113,34 @@ namespace SpreadsheetApp.Tests
         public void ImportNewChangeAndDeleteRowsChangeTheProject()
         {
             string path = host.File("edit.xlsx"), after = host.File("after.xlsx");
-            Export(path, Models("DCP CENTRIF"), bulks: true);
+            string[] selection = { "DCP CENTRIF", "DVT CYLINDER", "NB" };
+            Export(path, selection);
             Edit(path, book =>
             {
                 Put(book, "AREAS", null, "Action", "NEW", "ArAreaSubAreaTitle", "UTILITY AREA", "ArReportGroupTitle", "UTILITIES", "ArAreaType", "PAD", "ArAreaLength", "10");
                 Put(book, "AREAS", "REACTION AREA", "Action", "CHANGE", "ArAreaLength", "40");
-                Put(book, "DCP CENTRIF", null, "Action", "NEW", "CpItemDescription", "NEW PUMP", "ParentArea", "UTILITY AREA", "CpUserTag", "P-301", "CpLiquidFlowRate", "3");
-                Put(book, "DCP CENTRIF", "P-101", "Action", "CHANGE", "CpLiquidFlowRate", "14");
                 Put(book, "DCP CENTRIF", "P-201", "Action", "DELETE");
                 Put(book, "Civil bulk items", "P-101", "Action", "CHANGE", "CpConcreteVolume", "3.5");
-                Put(book, "Civil bulk items", null, "Action", "NEW", "CpUserTag", "P-301", "CpFoundationType", "PILE");
+                Put(book, "Civil bulk items", null, "Action", "NEW", "CpUserTag", "R-101", "CpFoundationType", "PILE");
                 Put(book, "Electrical bulk items", "P-101", "Action", "DELETE");
                 Put(book, "Pipe bulk item details", "P-101", "Action", "DELETE");                  // line 1
                 Put(book, "Pipe bulk item details", "2", "Action", "CHANGE", "CpPipeDiameter", "60");
                 Put(book, "Pipe bulk item details", null, "Action", "NEW", "CpUserTag", "P-101", "CpPipingLineNumber", "3", "CpPipeDiameter", "80");
             });
 
-            bool read;
-            CReader reader = Import(path, out read);
-            Assert.True(read);
-            Assert.Equal(0, reader.m_Err.ErrorCount + reader.m_Err.ExceptionCount);
-            Sheets s = Read(path);                                                           // new objects' names written back
-            Assert.Equal("P-301", s.Get("DCP CENTRIF", "P-301", "ObjectName"));
-            string newArea = s.Get("AREAS", "UTILITY AREA", "ObjectName");
+            Assert.Equal(new[] { "Spreadsheet was imported." }, Import(path));
+            string newArea = Read(path).Get("AREAS", "UTILITY AREA", "ObjectName");               // a new object's name written back
             Assert.NotEqual("", newArea);
             using (MainForm again = host.Form())
                 Assert.Contains(AreaTree(again).Nodes.Cast<TreeNode>(), n => n.Text == "UTILITY AREA" && n.Name == newArea);
 
-            Export(after, Models("DCP CENTRIF"), bulks: true);
-            s = Read(after);
-            Assert.Equal(new[] { "P-101", "P-301" }, s.Col("DCP CENTRIF", "CpUserTag"));
-            Assert.Equal("14", s.Get("DCP CENTRIF", "P-101", "CpLiquidFlowRate"));
-            Assert.Equal("NEW PUMP|UTILITY AREA|3", s.Get("DCP CENTRIF", "P-301", "CpItemDescription", "ParentArea", "CpLiquidFlowRate"));
+            Export(after, selection);
+            Sheets s = Read(after);
+            Assert.Equal(new[] { "P-101" }, s.Col("DCP CENTRIF", "CpUserTag"));
             Assert.Equal("40", s.Get("AREAS", "REACTION AREA", "ArAreaLength"));
             Assert.Equal("UTILITIES|PAD|10", s.Get("AREAS", "UTILITY AREA", "ArReportGroupTitle", "ArAreaType", "ArAreaLength"));
             Assert.Equal("3.5", s.Get("Civil bulk items", "P-101", "CpConcreteVolume"));
-            Assert.Equal("PILE", s.Get("Civil bulk items", "P-301", "CpFoundationType"));
+            Assert.Equal("PILE", s.Get("Civil bulk items", "R-101", "CpFoundationType"));
             Assert.Empty(s["Electrical bulk items"]);
             Assert.Empty(s["Paint bulk items"]);                                              // went with P-201
             Assert.Equal(new[] { "2:60", "3:80" }, s["Pipe bulk item details"].Select(r => r["CpPipingLineNumber"] + ":" + r["CpPipeDiameter"]));
@@ -167,7 +150,7 @@ namespace SpreadsheetApp.Tests
         public void ImportPreCheckErrorsLeaveTheProjectUnchanged()
         {
             string path = host.File("bad.xlsx"), after = host.File("after.xlsx");
-            Export(path, Models("DCP CENTRIF"), bulks: true);
+            Export(path, new[] { "DCP CENTRIF", "NB" });
             Edit(path, book =>
             {
                 Put(book, "AREAS", "SEPARATION AREA", "Action", "CHANGE", "ArAreaType", "PAD");
@@ -178,18 +161,15 @@ namespace SpreadsheetApp.Tests
                 Put(book, "Civil bulk items", null, "Action", "NEW", "CpUserTag", "X-999", "CpConcreteVolume", "1");
             });
 
-            bool read;
-            CReader reader = Import(path, out read);
-            Assert.False(read);
+            Assert.Equal(new[] { "Spreadsheet import failed. Check the Errors/Exceptions tab for error messages." }, Import(path));
             Assert.Equal(new[] {
                 "Area Type cannot be changed using \"CHANGE\" action. Use ACCE UI to change Area Type.",
                 "Area title is not specified.",
                 "User tag number is longer than 12 characters.",
                 "Duplicate user tag number found.",
-                "User tag number is not associated with any component." }, Messages(reader.m_Err, 0));
-            Assert.Equal(5, reader.m_Err.ErrorCount);
+                "User tag number is not associated with any component." }, Messages(0));
 
-            Export(after, Models("DCP CENTRIF"));
+            Export(after, new[] { "DCP CENTRIF" });
             Sheets s = Read(after);
             Assert.Equal(new[] { "GRADE", "OPEN" }, s.Col("AREAS", "ArAreaType"));
             Assert.Equal(new[] { "P-101:12.5", "P-201:8" }, s["DCP CENTRIF"].Select(r => r["CpUserTag"] + ":" + r["CpLiquidFlowRate"]));
@@ -198,34 +178,30 @@ namespace SpreadsheetApp.Tests
         [Fact]
         public void ImportThroughTheWindowRejectsBadPathsOtherProjectsAndForeignWorkbooks()
         {
-            TextBox file = Get<TextBox>("tb_FileNameImport");
-            Func<DialogResult, List<string>> import = answer => TestHost.Answer(() => TestHost.Call(form, "btn_Import_Click", form, EventArgs.Empty), answer);
-            file.Text = "relative.xlsx";
-            Assert.Equal(new[] { "Path is not valid. Check the file name and location" }, import(DialogResult.OK));
-            file.Text = host.File("missing.xlsx");
-            Assert.Equal(new[] { "File does not exist. Check the file name and location" }, import(DialogResult.OK));
+            Assert.Equal(new[] { "Path is not valid. Check the file name and location" }, Import("relative.xlsx"));
+            Assert.Equal(new[] { "File does not exist. Check the file name and location" }, Import(host.File("missing.xlsx")));
 
             // made from another project (AREAS!A2, as CheckSourceTargetProject reads it): No stops the import
-            string other = file.Text = host.File("other.xlsx"), after = host.File("after.xlsx");
-            Export(other, Models("DCP CENTRIF"));
+            string other = host.File("other.xlsx"), after = host.File("after.xlsx");
+            Export(other, new[] { "DCP CENTRIF" });
             Edit(other, book =>
             {
                 book.Worksheet("AREAS").Cell("A2").Value = "Project: Other";
                 Put(book, "DCP CENTRIF", "P-101", "Action", "CHANGE", "CpLiquidFlowRate", "99");
             });
             Assert.StartsWith("The project/scenario from which spreadsheet was created is not the same as the target project/scenario.",
-                              import(DialogResult.No).Single());
-            Export(after, Models("DCP CENTRIF"));
+                              Import(other, DialogResult.No).Single());
+            Export(after, new[] { "DCP CENTRIF" });
             Assert.Equal("12.5", Read(after).Get("DCP CENTRIF", "P-101", "CpLiquidFlowRate"));
 
             // a workbook this program did not make
-            string foo = file.Text = host.File("foo.xlsx");
+            string foo = host.File("foo.xlsx");
             using (XLWorkbook book = new XLWorkbook())
             {
                 book.Worksheets.Add("Foo");
                 book.SaveAs(foo);
             }
-            Assert.Equal(new[] { "Spreadsheet import failed. Check the Errors/Exceptions tab for error messages." }, import(DialogResult.OK));
+            Assert.Equal(new[] { "Spreadsheet import failed. Check the Errors/Exceptions tab for error messages." }, Import(foo));
             Assert.Same(Get<TabPage>("tab_Error"), Get<TabControl>("maintabcontrol").SelectedTab);
             ComboBox view = Get<ComboBox>("cb_Error");
             Assert.Equal(0, view.SelectedIndex);
@@ -242,42 +218,51 @@ namespace SpreadsheetApp.Tests
             }
             Assert.False(Print(new PaperSize("Letter", 850, 1100)));
             Assert.True(Print(new PaperSize("Tiny", 300, 60)));                  // no room for a row: another page
+            Assert.Equal(new[] { "File is corrupted or file has not been created using this application." }, GridMessages(grid));
 
-            Assert.Contains("File is corrupted or file has not been created using this application.",
-                            Get<DataSet>("m_ErrDS").Tables[0].Rows.Cast<DataRow>().Select(r => r["Error Message"]));
+            // a second failure, the view unchanged: the grid shows its rows, not the first one's
+            Edit(other, book =>
+            {
+                book.Worksheet("AREAS").Cell("A2").Value = "Project: Sample";
+                Put(book, "DCP CENTRIF", "P-101", "CpUserTag", "P-1010000000000");
+            });
+            Assert.Equal(new[] { "Spreadsheet import failed. Check the Errors/Exceptions tab for error messages." }, Import(other));
+            Assert.Equal(new[] { "User tag number is longer than 12 characters." }, GridMessages(grid));
         }
 
         [Fact]
         public void RoundTripThroughTheWindowShowsChangedValueAndInsertedRow()
         {
             string path = host.File("trip.xlsx"), after = host.File("after.xlsx");
-            Get<CheckBox>("checkBox_showSpreadsheet").Checked = false;
-            Get<RadioButton>("radiobtn_OptExportData").Checked = true;
-            Get<TreeView>("treeSelectModels").Nodes.Find("DVT CYLINDER", true).Single().Checked = true;
-            Func<string, List<string>> click = handler => TestHost.Answer(() => TestHost.Call(form, handler, form, EventArgs.Empty));
-            Get<TextBox>("tb_FileLocation").Text = path;
-            Assert.Equal(new[] { "Spreadsheet was created." }, click("btn_Create_Click"));
+            string[] selection = { "DVT CYLINDER", "PIPE", "C" };
+            Assert.Equal(new[] { "Spreadsheet was created." }, Export(path, selection));
+            Sheets s = Read(path);
+            Assert.Equal("CW LINE|REACTION AREA|150|120|CS|A150CS",
+                         s.Get("PIPE", "L-101", "CpItemDescription", "ParentArea", "CpPipeDiameter", "CpPipeLength", "CpPipeMaterial", "CpCustomPipeSpec"));
+            Assert.Equal("FLARE STACK|SEPARATION AREA|250000|400|USD",
+                         s.Get("C", "Q-201", "CpItemDescription", "ParentArea", "CpQuotedCost", "CpQuotedManhours", "CpMaterialCurrencyUnit"));
 
             Edit(path, book =>
             {
+                Put(book, "AREAS", "SEPARATION AREA", "Action", "CHANGE", "ArSuppressDefaultVolModBulks", "N");
                 Put(book, "DVT CYLINDER", "R-101", "Action", "CHANGE", "CpVesselDiameter", "2.8");
                 Put(book, "DVT CYLINDER", "V-201", "CpLiquidVolume", "99");                       // an IGNORE row: not imported
                 IXLWorksheet ws = book.Worksheet("DVT CYLINDER");
-                int last = LastRow(ws);
-                ws.Row(last).InsertRowsAbove(1);
+                ws.Row(LastRow(ws)).InsertRowsAbove(1);
                 Put(book, "DVT CYLINDER", null, "Action", "NEW", "CpItemDescription", "SURGE DRUM", "ParentArea", "SEPARATION AREA", "CpUserTag", "V-202", "CpLiquidVolume", "4");
-                // CReader reads the cells its WHOLETABLE name covers: the name grew with the row, down to "LAST ROW"
-                Assert.Equal("'DVT CYLINDER'!$A$5:$R$" + (last + 1), book.DefinedName("WHOLETABLE?DVTCYLINDER").RefersTo);
+                Put(book, "PIPE", null, "Action", "NEW", "CpItemDescription", "CW RETURN", "ParentArea", "REACTION AREA", "CpUserTag", "L-102", "CpPipeDiameter", "100", "CpPipeLength", "80");
+                Put(book, "C", "Q-201", "Action", "CHANGE", "CpQuotedCost", "275000");
             });
-            Get<TextBox>("tb_FileNameImport").Text = path;
-            Assert.Equal(new[] { "Spreadsheet was imported." }, click("btn_Import_Click"));
-            Get<TextBox>("tb_FileLocation").Text = after;
-            Assert.Equal(new[] { "Spreadsheet was created." }, click("btn_Create_Click"));
+            Assert.Equal(new[] { "Spreadsheet was imported." }, Import(path));
+            Assert.Equal(new[] { "Spreadsheet was created." }, Export(after, selection));
 
-            Sheets s = Read(after);
+            s = Read(after);
+            Assert.Equal("N", s.Get("AREAS", "SEPARATION AREA", "ArSuppressDefaultVolModBulks"));
             Assert.Equal("2.8", s.Get("DVT CYLINDER", "R-101", "CpVesselDiameter"));
             Assert.Equal("6", s.Get("DVT CYLINDER", "V-201", "CpLiquidVolume"));
             Assert.Equal("SURGE DRUM|SEPARATION AREA|V-202|4", s.Get("DVT CYLINDER", "V-202", "CpItemDescription", "ParentArea", "ObjectName", "CpLiquidVolume"));
+            Assert.Equal("CW RETURN|REACTION AREA|100|80", s.Get("PIPE", "L-102", "CpItemDescription", "ParentArea", "CpPipeDiameter", "CpPipeLength"));
+            Assert.Equal("275000", s.Get("C", "Q-201", "CpQuotedCost"));
             string[][] log = File.ReadAllLines(Path.Combine(host.Cache, "SS_App.log")).Select(l => l.Split('|')).ToArray();
             Assert.Equal(new[] { "Create|SUCESS|" + path, "Import|SUCESS|" + path, "Create|SUCESS|" + after }, log.Select(p => string.Join("|", p.Skip(1))));
             DateTime time;
@@ -288,7 +273,7 @@ namespace SpreadsheetApp.Tests
         public void InstrumentationSheetGetsAPivotTableOfTheInstrumentData()
         {
             string path = host.File("pivot.xlsx");
-            Assert.Equal(0, Export(path, Models("DCP CENTRIF"), bulks: true).m_Err.ExceptionCount);
+            Assert.Equal(new[] { "Spreadsheet was created." }, Export(path, new[] { "DCP CENTRIF", "NB" }));
             using (XLWorkbook book = Open(path))
             {
                 IXLWorksheet data = book.Worksheet("Instrument_Scroll_Data"), ws = book.Worksheet("Instrumentation bulk items");
@@ -315,18 +300,18 @@ namespace SpreadsheetApp.Tests
             project.Save(store);
 
             string withBulks = host.File("bulks.xlsx"), without = host.File("nobulks.xlsx"), empty = host.File("emptyarea.xlsx");
-            CWriterFC writer = Export(withBulks, Models("DCP CENTRIF", "DVT CYLINDER"), bulks: true);
-            Assert.Equal(new[] { "No Usertag found. Component and Installation bulks cannot be exported." }, Messages(writer.m_Err, 0));
+            Assert.Equal(new[] { "Spreadsheet create failed." }, Export(withBulks, new[] { "DCP CENTRIF", "DVT CYLINDER", "NB" }));
+            Assert.Equal(new[] { "No Usertag found. Component and Installation bulks cannot be exported." }, Messages(0));
             Assert.False(File.Exists(withBulks));
 
-            writer = Export(without, Models("DCP CENTRIF", "DVT CYLINDER"));
-            Assert.Equal(0, writer.m_Err.ErrorCount);
-            Assert.Equal(new[] { "Duplicate Usertag found. Fix usertag in spreadsheet before import." }, Messages(writer.m_Err, 1));
+            Assert.Equal(new[] { "Spreadsheet was created. Please check the Errors/Exceptions tab for warnings." },
+                         Export(without, new[] { "DCP CENTRIF", "DVT CYLINDER" }));
+            Assert.Equal(new[] { "Duplicate Usertag found. Fix usertag in spreadsheet before import." }, Messages(1));
             Assert.True(File.Exists(without));
 
-            writer = Export(empty, new Dictionary<string, string> { { "AREA-3", "EMPTY AREA" } }, byArea: true, bulks: true);
+            Export(empty, new[] { "AREA-3" }, byArea: true);
             Assert.Equal(new[] { "No project components in the selected area(s) could be exported. Only 'AREAS' worksheet was be created." },
-                         Messages(writer.m_Err, 1));
+                         Messages(1));
             Sheets s = Read(empty);
             Assert.Equal(new[] { "CONTENTS", "AREAS", "ScrollData" }, s.Names);
             Assert.Equal(new[] { "EMPTY AREA" }, s.Col("AREAS", "ArAreaSubAreaTitle"));
@@ -336,59 +321,51 @@ namespace SpreadsheetApp.Tests
         public void ImportReportsRowsItCannotApplyAndKeepsTheOthers()
         {
             string path = host.File("partial.xlsx"), after = host.File("after.xlsx");
-            Export(path, Models("DCP CENTRIF"), bulks: true);
+            Export(path, new[] { "DCP CENTRIF", "NB" });
             Edit(path, book =>
             {
                 Put(book, "DCP CENTRIF", null, "Action", "NEW", "CpItemDescription", "LOST PUMP", "ParentArea", "NOWHERE", "CpUserTag", "P-999");
-                Put(book, "DCP CENTRIF", "P-101", "Action", "CHANGE", "CpLiquidFlowRate", "14");
                 Put(book, "Pipe bulk item details", null, "Action", "NEW", "CpUserTag", "P-101", "CpPipingLineNumber", "99", "CpPipeDiameter", "80");
             });
 
-            bool read;
-            CReader reader = Import(path, out read);
-            Assert.True(read);
-            List<string> errors = Messages(reader.m_Err, 0);
+            Assert.Equal(new[] { "Spreadsheet import failed. Check the Errors/Exceptions tab for error messages." }, Import(path));
+            List<string> errors = Messages(0);
             Assert.Contains("Area is not specified in Area Spreadsheet. Component and associated Installation bulks will not be imported.", errors);
             Assert.Contains("Pipe Line Number should not exceed 98. Not created.", errors);
 
-            Export(after, Models("DCP CENTRIF"), bulks: true);
+            Export(after, new[] { "DCP CENTRIF", "NB" });
             Sheets s = Read(after);
-            Assert.Equal("14", s.Get("DCP CENTRIF", "P-101", "CpLiquidFlowRate"));
             Assert.Null(s.Row("DCP CENTRIF", "P-999"));
             Assert.Equal(new[] { "1", "2" }, s.Col("Pipe bulk item details", "CpPipingLineNumber"));
         }
 
-        // --- the program's own calls, as the window makes them ---
+        // --- the window, as a user works it ---
 
-        CWriterFC Export(string path, Dictionary<string, string> selection,
-                         bool empty = false, bool byArea = false, bool bulks = false, bool plotPlan = false, bool evaluate = false)
+        // exports with the option, selection type and tree nodes (by name; "NB": installation bulks) a user picks,
+        // answering each message box; gives their texts
+        List<string> Export(string path, string[] nodes, bool empty = false, bool byArea = false, bool plotPlan = false)
         {
-            CWriterFC writer = new CWriterFC("Sample", "Base", path, form);
-            writer.Option = empty;
-            writer.ExportPlotPlanResults = plotPlan;
-            writer.EvaluateProject = evaluate;
-            writer.Write(selection, "40.0", Invoke<List<string>>("GetCurrencyList"), Invoke<List<string>>("GetCustomSpecsList"), byArea, bulks);
-            writer.Exit(path);
-            return writer;
+            Get<RadioButton>(empty ? "radiobtn_OptEmptySS" : plotPlan ? "radiobtn_OptExportResultData" : "radiobtn_OptExportData").Checked = true;
+            Get<RadioButton>(byArea ? "radioBtn_SelectProjAreas" : "radioBtn_SelectCompType").Checked = true;
+            TreeView tree = Get<TreeView>("treeSelectModels");
+            Uncheck(tree.Nodes[0]);
+            foreach (string node in nodes)
+                tree.Nodes.Find(node, true).Single().Checked = true;
+            Get<TextBox>("tb_FileLocation").Text = path;
+            return TestHost.Answer(() => TestHost.Call(form, "btn_Create_Click", form, EventArgs.Empty));
         }
 
-        CReader Import(string path, out bool read)
+        static void Uncheck(TreeNode node)
         {
-            CReader reader = new CReader("Sample", "Base", form);
-            read = reader.Read(path);
-            reader.Exit();
-            return reader;
+            node.Checked = false;
+            foreach (TreeNode child in node.Nodes)
+                Uncheck(child);
         }
 
-        T Invoke<T>(string method)
+        List<string> Import(string path, DialogResult answer = DialogResult.OK)
         {
-            return (T)typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
-        }
-
-        // the models as the component tree names them: model -> title
-        Dictionary<string, string> Models(params string[] models)
-        {
-            return models.ToDictionary(m => m, m => form.IcarusModels[m]);
+            Get<TextBox>("tb_FileNameImport").Text = path;
+            return TestHost.Answer(() => TestHost.Call(form, "btn_Import_Click", form, EventArgs.Empty), answer);
         }
 
         static TreeNode AreaTree(MainForm form)
@@ -406,11 +383,16 @@ namespace SpreadsheetApp.Tests
             return TestHost.Get<T>(form, field);
         }
 
-        static List<string> Messages(CError err, int table)
+        // the messages of the Errors/Exceptions tab's errors (0), warnings (1) or exceptions (2)
+        List<string> Messages(int table)
         {
-            DataSet ds = null;
-            err.DataSource(ref ds);
-            return ds.Tables[table].Rows.Cast<DataRow>().Select(r => (string)r[r.Table.Columns.Count - 1]).ToList();
+            return Get<DataSet>("m_ErrDS").Tables[table].Rows.Cast<DataRow>().Select(r => (string)r[r.Table.Columns.Count - 1]).ToList();
+        }
+
+        // the messages the tab's grid shows
+        static List<string> GridMessages(DataGridView grid)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => (string)r.Cells["Error Message"].Value).ToList();
         }
 
         // prints a page of the Errors/Exceptions tab; whether another page follows

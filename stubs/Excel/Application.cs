@@ -10,7 +10,6 @@ namespace Microsoft.Office.Interop.Excel
         public Application()
         {
             Workbooks = new Workbooks();
-            DisplayAlerts = true;
         }
 
         public Workbooks Workbooks { get; private set; }
@@ -34,7 +33,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Opens the .xlsx file at path; the other arguments (Type.Missing) are ignored.</summary>
         public Workbook Open(string path, params object[] ignored)
         {
-            Workbook wbk = new Workbook(this, new XLWorkbook(path), path);
+            Workbook wbk = new Workbook(this, new XLWorkbook(path));
             m_Open.Add(wbk);
             return wbk;
         }

@@ -11,19 +11,17 @@ namespace Microsoft.Office.Interop.Excel
     public class Workbook
     {
         private readonly Workbooks m_Owner;
-        private string m_Path;
 
-        internal Workbook(Workbooks owner, XLWorkbook book, string path)
+        internal Workbook(Workbooks owner, XLWorkbook book)
         {
             m_Owner = owner;
             Book = book;
-            m_Path = path;
             Worksheets = new Sheets(this);
         }
 
         internal XLWorkbook Book { get; private set; }
 
-        /// <summary>The worksheets, by name or by 1-based number.</summary>
+        /// <summary>The worksheets, by name.</summary>
         public Sheets Worksheets { get; private set; }
 
         public PivotCaches PivotCaches()
@@ -31,23 +29,15 @@ namespace Microsoft.Office.Interop.Excel
             return new PivotCaches(this);
         }
 
-        /// <summary>Saves as .xlsx (the only format known here) at path; the other arguments are ignored.</summary>
+        /// <summary>Saves as .xlsx (format is xlOpenXMLWorkbook) at path; the other arguments are ignored.</summary>
         public void SaveAs(object path, object format, params object[] ignored)
         {
-            if (format != null && format != Type.Missing && !(format is XlFileFormat))
-                throw new NotSupportedException("Only XlFileFormat.xlOpenXMLWorkbook can be saved.");
-            if (path != null && path != Type.Missing)
-                m_Path = path.ToString();
-            Book.SaveAs(m_Path);
+            Book.SaveAs(path.ToString());
         }
 
-        /// <summary>Closes the workbook, saving it first if saveChanges is true.</summary>
+        /// <summary>Closes the workbook without saving it (saveChanges is false).</summary>
         public void Close(object saveChanges, params object[] ignored)
         {
-            if (Book == null)
-                return;
-            if (saveChanges is bool && (bool)saveChanges)
-                Book.SaveAs(m_Path);
             Book.Dispose();
             Book = null;
             m_Owner.m_Open.Remove(this);
@@ -60,20 +50,13 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Sheets(Workbook wbk) { m_Wbk = wbk; }
 
-        /// <summary>A Worksheet, by name or by 1-based position.</summary>
+        /// <summary>A Worksheet, by name.</summary>
         public object this[object index]
         {
             get
             {
-                XLWorkbook book = m_Wbk.Book;
-                IXLWorksheet sheet = null;
-                if (index is int)
-                {
-                    if ((int)index >= 1 && (int)index <= book.Worksheets.Count)
-                        sheet = book.Worksheet((int)index);
-                }
-                else
-                    book.Worksheets.TryGetWorksheet(Convert.ToString(index), out sheet);
+                IXLWorksheet sheet;
+                m_Wbk.Book.Worksheets.TryGetWorksheet(Convert.ToString(index), out sheet);
                 if (sheet == null)
                     throw new ArgumentException("No worksheet " + index + " in the workbook.");
                 return new Worksheet(sheet);

@@ -84,13 +84,9 @@ namespace FlexCel.Core
             {
                 if (ch >= 'A' && ch <= 'Z')
                     col = col * 26 + (ch - 'A' + 1);
-                else if (ch >= '0' && ch <= '9')
+                else
                     row = row * 10 + (ch - '0');
-                else if (ch != '$')
-                    throw new FormatException("Not a cell address: " + cell);
             }
-            if (row == 0 || col == 0)
-                throw new FormatException("Not a cell address: " + cell);
         }
     }
 
@@ -137,11 +133,6 @@ namespace FlexCel.Core
         }
 
         public string Value { get; private set; }
-
-        public override string ToString()
-        {
-            return Value;
-        }
     }
 
     /// <summary>
@@ -172,8 +163,6 @@ namespace FlexCel.Core
 
         public static TExcelColor FromIndex(int index)
         {
-            if (index < 1 || index > Palette.Length)
-                throw new ArgumentOutOfRangeException("index");
             return FromArgb(Palette[index - 1]);
         }
     }

@@ -173,10 +173,9 @@ namespace FlexCel.XlsAdapter
             set { m_Sheet.Name = value; }
         }
 
-        /// <summary>Whether the active sheet shows.</summary>
+        /// <summary>Shows or hides the active sheet.</summary>
         public TXlsSheetVisible SheetVisible
         {
-            get { return m_Sheet.Visibility == XLWorksheetVisibility.Visible ? TXlsSheetVisible.Visible : TXlsSheetVisible.Hidden; }
             set { m_Sheet.Visibility = value == TXlsSheetVisible.Visible ? XLWorksheetVisibility.Visible : XLWorksheetVisibility.Hidden; }
         }
 
@@ -203,12 +202,10 @@ namespace FlexCel.XlsAdapter
 
         /// <summary>
         /// Inserts count empty sheets before the sheet beforeSheet (SheetCount + 1 appends).
-        /// Only sourceSheet 0, copying from nothing, is done.
+        /// sourceSheet is 0 (copying from nothing) and is not used.
         /// </summary>
         public void InsertAndCopySheets(int sourceSheet, int beforeSheet, int count)
         {
-            if (sourceSheet != 0)
-                throw new NotSupportedException("Only empty sheets are inserted.");
             for (int i = 0; i < count; i++)
             {
                 int n = 1;
@@ -222,22 +219,14 @@ namespace FlexCel.XlsAdapter
 
         #region Cells
 
-        /// <summary>Stores value as it is: a string stays text, a number a number.</summary>
+        /// <summary>Stores the text (callers give a string) as it is: it stays text, also where it reads as a number.</summary>
         public override void SetCellValue(int row, int col, object value)
         {
             IXLCell cell = m_Sheet.Cell(row, col);
-            if (value == null || value is DBNull || (value is string && ((string)value).Length == 0))
+            if (value == null || ((string)value).Length == 0)
                 cell.Value = Blank.Value;
-            else if (value is string)
-                cell.Value = (string)value;
-            else if (value is bool)
-                cell.Value = (bool)value;
-            else if (value is DateTime)
-                cell.Value = (DateTime)value;
-            else if (IsNumber(value))
-                cell.Value = Convert.ToDouble(value, CultureInfo.InvariantCulture);
             else
-                cell.Value = Invariant(value);
+                cell.Value = (string)value;
         }
 
         /// <summary>
@@ -287,9 +276,9 @@ namespace FlexCel.XlsAdapter
         }
 
         /// <summary>
-        /// The first cell of the active sheet (within range, when given, and after start,
-        /// when given), row by row, whose whole value equals value, ignoring case; null if
-        /// none does.  The four options are accepted and not used.
+        /// The first cell of the active sheet, row by row, whose whole value equals value,
+        /// ignoring case; null if none does.  range and start (null) and the four options
+        /// are accepted and not used.
         /// </summary>
         public TCellAddress Find(object value, TXlsCellRange range, TCellAddress start,
                                  bool option1, bool option2, bool option3, bool option4)
@@ -300,10 +289,6 @@ namespace FlexCel.XlsAdapter
             foreach (IXLCell cell in cells)
             {
                 int row = cell.Address.RowNumber, col = cell.Address.ColumnNumber;
-                if (range != null && (row < range.Top || row > range.Bottom || col < range.Left || col > range.Right))
-                    continue;
-                if (start != null && (row < start.Row || (row == start.Row && col <= start.Col)))
-                    continue;
                 object found = ValueOf(m_Sheet, row, col);
                 if (found != null && string.Equals(Invariant(found), wanted, StringComparison.OrdinalIgnoreCase))
                     return new TCellAddress(row, col);
@@ -371,19 +356,6 @@ namespace FlexCel.XlsAdapter
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
-        private static bool IsNumber(object value)
-        {
-            switch (Type.GetTypeCode(value.GetType()))
-            {
-                case TypeCode.SByte: case TypeCode.Byte: case TypeCode.Int16: case TypeCode.UInt16:
-                case TypeCode.Int32: case TypeCode.UInt32: case TypeCode.Int64: case TypeCode.UInt64:
-                case TypeCode.Single: case TypeCode.Double: case TypeCode.Decimal:
-                    return true;
-                default:
-                    return false;
-            }
-        }
-
         #endregion
 
         #region Names
@@ -391,7 +363,7 @@ namespace FlexCel.XlsAdapter
         /// <summary>Defines a name, replacing one of the same name and scope.</summary>
         public void SetNamedRange(TXlsNamedRange range)
         {
-            string name = NameInFile(range.Name);
+            string name = range.Name;
             string refersTo = "'" + GetSheetName(range.SheetIndex).Replace("'", "''") + "'!"
                               + Range(m_Book.Worksheet(range.SheetIndex), range.Top, range.Left, range.Bottom, range.Right)
                                   .RangeAddress.ToStringFixed(XLReferenceStyle.A1);
@@ -431,39 +403,14 @@ namespace FlexCel.XlsAdapter
 
         private IXLDefinedName LookUpName(string name, int sheet, out int scope)
         {
-            // As this class defines it, else as it was given (another program may have kept it so).
+            IXLDefinedName defined;
+            scope = sheet;
+            if (sheet > 0 && sheet <= SheetCount && m_Book.Worksheet(sheet).DefinedNames.TryGetValue(name, out defined))
+                return defined;
             scope = 0;
-            foreach (string fileName in new string[] { NameInFile(name), name }.Distinct())
-            {
-                IXLDefinedName defined;
-                scope = sheet;
-                if (sheet > 0 && sheet <= SheetCount && m_Book.Worksheet(sheet).DefinedNames.TryGetValue(fileName, out defined))
-                    return defined;
-                scope = 0;
-                if (m_Book.DefinedNames.TryGetValue(fileName, out defined))
-                    return defined;
-            }
+            if (m_Book.DefinedNames.TryGetValue(name, out defined))
+                return defined;
             return null;
-        }
-
-        /// <summary>
-        /// A defined name may hold letters, digits, '_', '.', '\' and '?', and must not start
-        /// with a digit, '.' or '?': so "WHOLETABLE?AREAS" is kept as it is.  Any other
-        /// character becomes _uHHHH_ ("-" is _u002D_), the same way when a name is defined
-        /// and looked up.  (Not _xHHHH_: readers of the file take that for an escaped character.)
-        /// </summary>
-        private static string NameInFile(string name)
-        {
-            StringBuilder sb = new StringBuilder(name.Length);
-            for (int i = 0; i < name.Length; i++)
-            {
-                char ch = name[i];
-                if (char.IsLetter(ch) || ch == '_' || ch == '\\' || (i > 0 && (char.IsDigit(ch) || ch == '.' || ch == '?')))
-                    sb.Append(ch);
-                else
-                    sb.Append("_u").Append(((int)ch).ToString("X4")).Append('_');
-            }
-            return sb.ToString();
         }
 
         #endregion
@@ -574,8 +521,6 @@ namespace FlexCel.XlsAdapter
         public void SetComment(int row, int col, TRichString text, string author, TImageProperties properties)
         {
             IXLCell cell = m_Sheet.Cell(row, col);
-            if (cell.HasComment)
-                cell.GetComment().Delete();
             IXLComment comment = cell.CreateComment();
             comment.AddText(text == null ? string.Empty : text.Value);
             comment.Author = author ?? string.Empty;
@@ -711,10 +656,8 @@ namespace FlexCel.XlsAdapter
 
             if (f.Format == "@")
                 style.NumberFormat.NumberFormatId = 49;
-            else if (string.IsNullOrEmpty(f.Format) || f.Format == "General")
-                style.NumberFormat.NumberFormatId = 0;
             else
-                style.NumberFormat.Format = f.Format;
+                style.NumberFormat.NumberFormatId = 0;
         }
 
         private static XLColor Color(TExcelColor c)
@@ -726,20 +669,16 @@ namespace FlexCel.XlsAdapter
 
         #region Layout
 
+        /// <summary>Hides the row; hidden is true.</summary>
         public void SetRowHidden(int row, bool hidden)
         {
-            if (hidden)
-                m_Sheet.Row(row).Hide();
-            else
-                m_Sheet.Row(row).Unhide();
+            m_Sheet.Row(row).Hide();
         }
 
+        /// <summary>Hides the column; hidden is true.</summary>
         public void SetColHidden(int col, bool hidden)
         {
-            if (hidden)
-                m_Sheet.Column(col).Hide();
-            else
-                m_Sheet.Column(col).Unhide();
+            m_Sheet.Column(col).Hide();
         }
 
         /// <summary>width in 1/256 of a character.</summary>

@@ -33,17 +33,7 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
     public interface IAttribute
     {
         string Name { get; }
-        string DisplayName { get; }
-        string Units { get; }
-        string Mi { get; }
-        string Ma { get; }
-        string Def { get; }
-        string Description { get; }
-        int EditSize { get; }
-        int Required { get; }
         string DefText { get; }
-        int HasScrollOptions { get; }
-        int ScrollNumber { get; }
         object SOs { get; }
     }
 
@@ -92,8 +82,6 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
         {
             m_List = list;
         }
-
-        public int Count { get { return m_List.Count; } }
 
         public IEnumerator GetEnumerator()
         {

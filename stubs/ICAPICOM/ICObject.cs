@@ -85,16 +85,16 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
         /// <summary>
         /// Creates an object named pvtName of class pvtClass under pvtParent: an area under the Project, a component
         /// of model pvtData under an area, an installation bulk (set), named as its component, under a component.
-        /// Nonzero on success; 0 where the parent cannot hold it, the model is unknown or the object is there already.
+        /// Nonzero on success; 0 where there is no parent, the model is unknown or the object is there already.
         /// </summary>
         public int Create(ref object pvtName, ref object pvtClass, ref object pvtParent, ref object pvtData)
         {
             m_Node = null;
-            icObjectClassType nClass;
             CNode parent = Container(pvtParent);
             string strName = pvtName as string;
-            if (parent == null || strName == null || !GetClass(pvtClass, out nClass) || !CanHold(parent, nClass))
+            if (parent == null || strName == null)
                 return 0;
+            icObjectClassType nClass = (icObjectClassType)pvtClass;
             string strModel = null;
             if (nClass == icObjectClassType.icClassProjectComponent)
             {
@@ -120,12 +120,11 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
             if (pvtParent == null)
                 return IsValid ? 1 : 0;
             m_Node = null;
-            icObjectClassType nClass;
             CNode parent = Container(pvtParent);
             string strName = pvtName as string;
-            if (parent == null || strName == null || !GetClass(pvtClass, out nClass))
+            if (parent == null || strName == null)
                 return 0;
-            m_Node = Find(parent, strName, nClass);
+            m_Node = Find(parent, strName, (icObjectClassType)pvtClass);
             return m_Node != null ? 1 : 0;
         }
 
@@ -136,24 +135,6 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
                 return project.Root;
             ICObject obj = parent as ICObject;
             return obj != null && obj.IsValid ? obj.m_Node : null;
-        }
-
-        private static bool GetClass(object value, out icObjectClassType nClass)
-        {
-            nClass = 0;
-            if (value == null || !(value is Enum || value is int))
-                return false;
-            nClass = (icObjectClassType)Convert.ToInt32(value);
-            return Enum.IsDefined(typeof(icObjectClassType), nClass);
-        }
-
-        private static bool CanHold(CNode parent, icObjectClassType nClass)
-        {
-            if (parent.m_Parent == null)
-                return nClass == icObjectClassType.icClassProjectArea;
-            if (parent.m_nClass == icObjectClassType.icClassProjectArea)
-                return nClass == icObjectClassType.icClassProjectComponent;
-            return parent.m_nClass == icObjectClassType.icClassProjectComponent && CNode.IsBulk(nClass);
         }
 
         private static CNode Find(CNode parent, string name, icObjectClassType nClass)

@@ -25,31 +25,16 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
         }
 
         /// <summary>
-        /// The value (of a list, its first element). Assigning a Slot takes that slot's value.
+        /// The value (a list is read through ValueAsArray). Assigning a Slot takes that slot's value.
         /// </summary>
         public object Value
         {
-            get
-            {
-                string[] list = m_Value as string[];
-                if (list != null)
-                    return list.Length > 0 ? list[0] : null;
-                return m_Value;
-            }
+            get { return m_Value; }
             set
             {
                 Slot slot = value as Slot;
                 if (slot != null)
                     m_Value = slot.m_Value;
-                else if (value is Array)
-                {
-                    Array array = (Array)value;
-                    string[] list = new string[array.Length];
-                    int n = 0;
-                    foreach (object item in array)
-                        list[n++] = Convert.ToString(item, CultureInfo.InvariantCulture);
-                    m_Value = list;
-                }
                 else if (value != null)
                     m_Value = Convert.ToString(value, CultureInfo.InvariantCulture);
                 else

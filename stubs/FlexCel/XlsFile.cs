@@ -8,9 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using ClosedXML.Excel;
-using DocumentFormat.OpenXml.Packaging;
 using FlexCel.Core;
 
 namespace FlexCel.XlsAdapter
@@ -80,34 +78,8 @@ namespace FlexCel.XlsAdapter
         {
             MemoryStream copy = new MemoryStream();
             stream.CopyTo(copy);
-            byte[] bytes = copy.ToArray();
-            try
-            {
-                return new XLWorkbook(new MemoryStream(bytes));
-            }
-            catch (InvalidOperationException)
-            {
-                // ClosedXML stops at a comment box without a text box, as LibreOffice saves
-                // them: load a copy where each box has one.
-                XNamespace v = "urn:schemas-microsoft-com:vml";
-                MemoryStream patched = new MemoryStream();
-                patched.Write(bytes, 0, bytes.Length);
-                using (SpreadsheetDocument document = SpreadsheetDocument.Open(patched, true))
-                {
-                    foreach (VmlDrawingPart drawing in document.WorkbookPart.WorksheetParts.SelectMany(ws => ws.VmlDrawingParts))
-                    {
-                        XDocument xml;
-                        using (Stream part = drawing.GetStream())
-                            xml = XDocument.Load(part);
-                        foreach (XElement shape in xml.Descendants(v + "shape").Where(e => e.Element(v + "textbox") == null))
-                            shape.AddFirst(new XElement(v + "textbox"));
-                        using (Stream part = drawing.GetStream(FileMode.Create))
-                            xml.Save(part);
-                    }
-                }
-                patched.Position = 0;
-                return new XLWorkbook(patched);
-            }
+            copy.Position = 0;
+            return new XLWorkbook(copy);
         }
 
         public void Save(string fileName)
@@ -240,7 +212,6 @@ namespace FlexCel.XlsAdapter
             if (string.IsNullOrEmpty(text))
                 cell.Value = Blank.Value;
             else if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number)
-                     && !double.IsNaN(number) && !double.IsInfinity(number)
                      && cell.Style.NumberFormat.NumberFormatId != 49 && cell.Style.NumberFormat.Format != "@")
                 cell.Value = number;
             else

@@ -84,7 +84,7 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
 
         /// <summary>
         /// Creates an object named pvtName of class pvtClass under pvtParent: an area under the Project, a component
-        /// of model pvtData under an area, an installation bulk (set), named as its component, under a component.
+        /// of model pvtData under an area, an installation bulk (set) under a component.
         /// Nonzero on success; 0 where there is no parent, the model is unknown or the object is there already.
         /// </summary>
         public int Create(ref object pvtName, ref object pvtClass, ref object pvtParent, ref object pvtData)
@@ -102,9 +102,7 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
                 if (strModel == null || !CKnowledgeBase.Exists(strModel))
                     return 0;
             }
-            // an installation bulk (set) is named by its component; a component's name is one of the whole project
-            if (CNode.IsBulk(nClass))
-                strName = parent.m_strName;
+            // a component's name is one of the whole project
             if (Find(strModel != null ? parent.m_Project.Root : parent, strName, nClass) != null)
                 return 0;
             m_Node = new CNode(parent.m_Project, parent, strName, nClass, strModel);

@@ -119,8 +119,6 @@ namespace BelneLia.Interop.AspenIcarus.ICAPICOM
         {
             get
             {
-                if (m_Root == null)
-                    throw new InvalidOperationException("ICAPI: no project is open.");
                 ICObjects list = new ICObjects();
                 foreach (CNode area in m_Root.m_Children)
                     list.Add(new ICObject(area));

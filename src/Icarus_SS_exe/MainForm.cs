@@ -817,7 +817,11 @@ namespace SpreadsheetApp
                         if (File.Exists(m_strExportFilePath))
                         {
                             //open file
-                            Process.Start(m_strExportFilePath);
+                            // Mono opens no document itself: hand it to xdg-open
+                            if (Type.GetType("Mono.Runtime") != null)
+                                Process.Start("xdg-open", "\"" + m_strExportFilePath + "\"");
+                            else
+                                Process.Start(m_strExportFilePath);
                         }
                     }
                 }
@@ -861,7 +865,11 @@ namespace SpreadsheetApp
                             if (File.Exists(m_strExportFilePath))
                             {
                                 //open file
-                                Process.Start(m_strExportFilePath);
+                                // Mono opens no document itself: hand it to xdg-open
+                                if (Type.GetType("Mono.Runtime") != null)
+                                    Process.Start("xdg-open", "\"" + m_strExportFilePath + "\"");
+                                else
+                                    Process.Start(m_strExportFilePath);
                             }
                         }
                     }

@@ -112,7 +112,7 @@ namespace SpreadsheetApp
                 m_strCountryBaseCurrency = args[6];
                 m_strProductName = args[7];
                 m_strPlotPlanResults = args[8];
-                m_strPlotPlanResults.Trim();
+                m_strPlotPlanResults = m_strPlotPlanResults.Trim();
 
                 m_CheckedNodes = new List<string>();
                 m_SelModels = new Dictionary<string, string>();
@@ -185,6 +185,7 @@ namespace SpreadsheetApp
                         else
                             rkey.SetValue("ShowSpreadsheet", m_bShowSpreadSheet.ToString());
 
+                        rkey.Close();
                         rkey = null;
 
                         checkBox_showSpreadsheet.Checked = m_bShowSpreadSheet;
@@ -273,7 +274,7 @@ namespace SpreadsheetApp
                 {
                     string strCodeMenuline = sr.ReadLine().Trim();
 
-                    if (strCodeMenuline[0] == ':' && !strCodeMenuline.Contains("pipeline segment"))
+                    if (strCodeMenuline.StartsWith(":") && !strCodeMenuline.Contains("pipeline segment"))
                     {
                         int nroot = strCodeMenuline.LastIndexOf(':');
                         int nLabel = strCodeMenuline.IndexOf("*1");
@@ -419,6 +420,7 @@ namespace SpreadsheetApp
                         {
                             rkey.SetValue("Current Product", m_strProductName);
                         }
+                        rkey.Close();
                         rkey = null;
                     }
                     catch(Exception e)
@@ -483,7 +485,7 @@ namespace SpreadsheetApp
             }
             catch (Exception ex)
             {
-                MessageBox.Show(this, "Could not initialize ICAPI.System." + "/n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(this, "Could not initialize ICAPI.System." + "\n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -984,6 +986,7 @@ namespace SpreadsheetApp
                     try
                     {
                         rkey.SetValue("ShowSpreadsheet", checkBox_showSpreadsheet.Checked.ToString());
+                        rkey.Close();
                         rkey = null;
                     }
                     catch (Exception ex)
@@ -1391,7 +1394,7 @@ namespace SpreadsheetApp
                 nRowHeight = dv_Error.Rows[0].Height + 20;
                 nColWidth = col.Width;
 
-                if (string.Compare(col.HeaderText, "Error/Warning Message") == 0)
+                if (string.Compare(col.HeaderText, "Error Message") == 0 || string.Compare(col.HeaderText, "Warning Message") == 0)
                     nColWidth = nExtent - nCol;
 
                 Rectangle rectColHeader = new Rectangle(nCol, nRow, nColWidth, nRowHeight);
@@ -1400,6 +1403,9 @@ namespace SpreadsheetApp
 
                 nCol += nColWidth;
             }
+            fontBold.Dispose();
+            gridPen.Dispose();
+            formatProduct.Dispose();
         }
 
         private void DrawErrorGrid(Graphics gr, DataGridViewRow dr, int nCol, int nRow, int nExtent)
@@ -1422,7 +1428,7 @@ namespace SpreadsheetApp
                 nRowHeight = dr.Height + 20;
                 nColWidth = col.Width;
 
-                if ( string.Compare( col.HeaderText, "Error/Warning Message") == 0 )
+                if ( string.Compare( col.HeaderText, "Error Message") == 0 || string.Compare( col.HeaderText, "Warning Message") == 0 )
                     nColWidth = nExtent - nCol;
 
                 Rectangle rectCell = new Rectangle(nCol, nRow, nColWidth, nRowHeight);
@@ -1434,6 +1440,9 @@ namespace SpreadsheetApp
 
                 nCol += nColWidth;
             }
+            fontBold.Dispose();
+            gridPen.Dispose();
+            formatProduct.Dispose();
         }
 
         private string GetHelpTopicId()

@@ -9,7 +9,7 @@ namespace SpreadsheetApp
     internal enum EAttribCols
     {
         eArea = 2,
-        eDescription = 4
+        eDescription = 4        // the Object Name column: the writer fills it with the object's own name
     }
 
     /// <summary>

@@ -657,7 +657,7 @@ namespace SpreadsheetApp
         {
             if (string.Compare(strObjectName, string.Empty, true) == 0) strObjectName = strUserTag;
             ICObject icObject = new ICObject();
-            if (InstantiateObject(ref icObject, strModel, strParentArea, strUserTag, false, true))
+            if (InstantiateObject(ref icObject, strModel, strParentArea, strObjectName, false, true))
                 SetValues(dr, ref icObject);
             AppendUserTagDictionary(strModel, strItemDesc, strParentArea, strUserTag, icObject.ObjectName);
             XlsFile xlsFile = m_xlFile;
@@ -698,7 +698,7 @@ namespace SpreadsheetApp
         void Change(string strModel, string strItemDesc, string strParentArea,
             string strUserTag, string strObjectName, DataRow dr)
         {
-            if (string.Compare(strObjectName, strItemDesc, true) == 0) strObjectName = strItemDesc;
+            if (string.Compare(strObjectName, string.Empty, true) == 0) strObjectName = strItemDesc;
             
             ICObject icObject = new ICObject();
             if (InstantiateObject(ref icObject, null, strParentArea, strObjectName, false, false)) SetValues(dr, ref icObject);
@@ -737,7 +737,7 @@ namespace SpreadsheetApp
         void Delete(string strModel, string strItemDesc, string strParentArea,
             string strUserTag, string strObjectName, DataRow dr)
         {
-            if (string.Compare(strObjectName, strItemDesc, true) == 0) strObjectName = strItemDesc;
+            if (string.Compare(strObjectName, string.Empty, true) == 0) strObjectName = strItemDesc;
             ICObject icObject = new ICObject();
             if (InstantiateObject(ref icObject, null, strParentArea, strObjectName, true, false)) icObject.Delete();
             icObject = null;
@@ -803,13 +803,16 @@ namespace SpreadsheetApp
                 {
                     o.ReportGroupNumber = Convert.ToInt32(theReportGroupNumber.Value.ToString());
                 }
-                m_nRpGrpDictionary[(string)theReportGroupTitle.Value] = (string)theReportGroupNumber.Value;
+                if (theReportGroupTitle.Value != null)
+                    m_nRpGrpDictionary[(string)theReportGroupTitle.Value] = (string)theReportGroupNumber.Value;
                 theAreaType.Value = o1["ArAreaType"];
                 if (theAreaType.Value != null)
                 {
                     o.AreaType = theAreaType.Value.ToString();
                 }
                 m_AreaDictionary[o1.ObjectName] = o;
+                if (!m_nAreaCmpMap.ContainsKey(o1.ObjectName))
+                    m_nAreaCmpMap.Add(o1.ObjectName, new List<string>());      // an area with no components yet
                 
                 ICObjects icObj = (ICObjects)(o1.ProjectComponents);
                 for (int j = 1; j <= icObj.Count; j++)
@@ -883,6 +886,7 @@ namespace SpreadsheetApp
                         {
                             k.SetValue("Current Product", MainForm.m_strProductName);
                         }
+                        k.Close();
                         k = null;
                     }
                     catch (Exception ex)
@@ -929,8 +933,6 @@ namespace SpreadsheetApp
             string strTempReport = string.Empty;
             string strTempType = string.Empty;
 
-            m_Err.ErrorCount = 0;
-            m_Err.ExceptionCount = 0;
             List<string> nUserTagList = new List<string>();
             // Examine Area dataset
             foreach (string sheetName in m_nAreaDS.Keys)
@@ -970,7 +972,7 @@ namespace SpreadsheetApp
                         if (strTempName.Length > 24) m_Err.AddError(strTempName, sheetName, strTempReport, "", "Length of area title must be 24 characters or less.");
                         if (strTempReport.Length > 24) m_Err.AddError(strTempName, sheetName, strTempReport, "", "Length of report group title must be 24 characters or less.");
                     }
-                    if ((string)dr["Action"] == ACTION_MODE[1])
+                    if (string.Compare((string)dr["Action"], ACTION_MODE[1], true) == 0)
                     {
                         string theAreaToChange = null;
                         if (dr["ObjectName"] != System.DBNull.Value) theAreaToChange = (string)dr["ObjectName"];
@@ -1047,7 +1049,7 @@ namespace SpreadsheetApp
                     else
                     {
                         strUserTag = (string)dr["CpUserTag"];
-                        strUserTag.Trim();
+                        strUserTag = strUserTag.Trim();
                         if (nUserTagList.Contains(strUserTag))
                         {
                             m_Err.AddError(strItemDesc, sheetName, strParentArea, strUserTag, "Duplicate user tag number found.");
@@ -1089,7 +1091,7 @@ namespace SpreadsheetApp
                     if (!bNoUserTag)
                     {
                         strUserTag = (string)dr["CpUserTag"];
-                        strUserTag.Trim();
+                        strUserTag = strUserTag.Trim();
                     }
                     if (!bIsBulkSet)
                     {

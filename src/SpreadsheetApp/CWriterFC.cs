@@ -324,7 +324,10 @@ namespace SpreadsheetApp
                         string strEvalFile = "APIEval.ccp";
                         m_MainForm.ShowProgress(nProgress, "Evaluating project");
                         if (m_Proj.Evaluate(strEvalFile, out oErrorCount, out oErrorsByMessage, out oErrorsByType) == 0)
+                        {
+                            m_Err.AddError("Project", "", "", "", "There were fatal errors during evaluation.");
                             return false;
+                        }
 
                         if (oErrorCount != null && (int)oErrorCount > 0 )
                         {
@@ -1408,9 +1411,6 @@ namespace SpreadsheetApp
                 m_nModelDictionary.Add("AREAS", icAllAreaObjects);
             }
 
-            m_Err.ErrorCount = 0;
-            m_Err.WarningCount = 0;
-            m_Err.ExceptionCount = 0;
             foreach (ICObject icAreaObject in icAllAreaObjects)
             {
                 Attributes = icAreaObject.ObjectName;
@@ -1633,7 +1633,10 @@ namespace SpreadsheetApp
                 if (m_bInstallation)
                 {
                     if (icTempICObj.Create(ref sDummyModel, ref Model, ref AreaParentData, ref ModAttrName) == 0)
+                    {
+                        icTempAreaObj.Delete();
                         return;
+                    }
 
                     object AttributesParent = icTempICObj;
                     object AttributesData2 = null;
@@ -1650,6 +1653,7 @@ namespace SpreadsheetApp
                         icDummy.Delete();
                     }
                     icDummy = null;
+                    icTempICObj.Delete();
                 }
             }
             else
@@ -1815,6 +1819,7 @@ namespace SpreadsheetApp
                         {
                             IcarusKey.SetValue("Current Product", MainForm.m_strProductName);
                         }
+                        IcarusKey.Close();
                         IcarusKey = null;
                     }
                     catch (Exception err)

@@ -42,6 +42,7 @@ namespace EEHTMLHelp
                 try
                 {
                     strHelpIconLoc = (String)appCompKey.GetValue("HtmlHelpExtractor");
+                    appCompKey.Close();
                     appCompKey = null;
                 }
                 catch (Exception)

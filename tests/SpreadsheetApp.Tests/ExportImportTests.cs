@@ -114,9 +114,12 @@ namespace SpreadsheetApp.Tests
         {
             string path = host.File("edit.xlsx"), after = host.File("after.xlsx");
             string[] selection = { "DCP CENTRIF", "DVT CYLINDER", "NB" };
+            AddEmptyArea();
             Export(path, selection);
             Edit(path, book =>
             {
+                Put(book, "AREAS", "EMPTY AREA", "Action", "CHANGE", "ArAreaLength", "15");
+                Put(book, "DCP CENTRIF", null, "Action", "NEW", "CpItemDescription", "WATER PUMP", "ParentArea", "EMPTY AREA", "CpUserTag", "P-301");
                 Put(book, "AREAS", null, "Action", "NEW", "ArAreaSubAreaTitle", "UTILITY AREA", "ArReportGroupTitle", "UTILITIES", "ArAreaType", "PAD", "ArAreaLength", "10");
                 Put(book, "AREAS", "REACTION AREA", "Action", "CHANGE", "ArAreaLength", "40");
                 Put(book, "DCP CENTRIF", "P-201", "Action", "DELETE");
@@ -136,7 +139,7 @@ namespace SpreadsheetApp.Tests
 
             Export(after, selection);
             Sheets s = Read(after);
-            Assert.Equal(new[] { "P-101" }, s.Col("DCP CENTRIF", "CpUserTag"));
+            Assert.Equal(new[] { "P-101", "P-301" }, s.Col("DCP CENTRIF", "CpUserTag"));             // P-301 in an area that had no components
             Assert.Equal("40", s.Get("AREAS", "REACTION AREA", "ArAreaLength"));
             Assert.Equal("UTILITIES|PAD|10", s.Get("AREAS", "UTILITY AREA", "ArReportGroupTitle", "ArAreaType", "ArAreaLength"));
             Assert.Equal("3.5", s.Get("Civil bulk items", "P-101", "CpConcreteVolume"));
@@ -149,7 +152,15 @@ namespace SpreadsheetApp.Tests
         [Fact]
         public void ImportPreCheckErrorsLeaveTheProjectUnchanged()
         {
-            string path = host.File("bad.xlsx"), after = host.File("after.xlsx");
+            string path = host.File("bad.xlsx"), after = host.File("after.xlsx"), unread = host.File("unread.xlsx");
+            Export(unread, new[] { "DCP CENTRIF" });
+            Edit(unread, book =>
+            {
+                Put(book, "AREAS", "REACTION AREA", "Action", "CHANGE", "ArAreaLength", "40");
+                book.Worksheet("DCP CENTRIF").Cell("H5").Value = "CpUserTag";                  // a sheet that can't be read: a slot twice
+            });
+            Assert.Equal(new[] { "Spreadsheet import failed. Check the Errors/Exceptions tab for error messages." }, Import(unread));
+
             Export(path, new[] { "DCP CENTRIF", "NB" });
             Edit(path, book =>
             {
@@ -172,6 +183,7 @@ namespace SpreadsheetApp.Tests
             Export(after, new[] { "DCP CENTRIF" });
             Sheets s = Read(after);
             Assert.Equal(new[] { "GRADE", "OPEN" }, s.Col("AREAS", "ArAreaType"));
+            Assert.Equal("30", s.Get("AREAS", "REACTION AREA", "ArAreaLength"));
             Assert.Equal(new[] { "P-101:12.5", "P-201:8" }, s["DCP CENTRIF"].Select(r => r["CpUserTag"] + ":" + r["CpLiquidFlowRate"]));
         }
 
@@ -295,9 +307,8 @@ namespace SpreadsheetApp.Tests
                                                         .Elements("V").Single(v => (string)v.Attribute("N") == "CpUserTag");
             tag("FEED PUMP").Remove();                                                           // it has installation bulks
             tag("REACTOR").Value = "V-201";                                                      // as REFLUX DRUM's
-            project.Root.Add(new XElement("O", new XAttribute("N", "AREA-3"), new XAttribute("C", "ProjectArea"),
-                new XElement("V", new XAttribute("N", "ArAreaSubAreaTitle"), "EMPTY AREA"), new XElement("V", new XAttribute("N", "ArReportGroupTitle"), "PROCESS UNITS")));
             project.Save(store);
+            AddEmptyArea();
 
             string withBulks = host.File("bulks.xlsx"), without = host.File("nobulks.xlsx"), empty = host.File("emptyarea.xlsx");
             Assert.Equal(new[] { "Spreadsheet create failed." }, Export(withBulks, new[] { "DCP CENTRIF", "DVT CYLINDER", "NB" }));
@@ -337,6 +348,17 @@ namespace SpreadsheetApp.Tests
             Sheets s = Read(after);
             Assert.Null(s.Row("DCP CENTRIF", "P-999"));
             Assert.Equal(new[] { "1", "2" }, s.Col("Pipe bulk item details", "CpPipingLineNumber"));
+        }
+
+        // adds to the project store an area with no components
+        void AddEmptyArea()
+        {
+            string store = Path.Combine(host.Dir, "Projects", "Sample", "Base.xml");
+            XDocument project = XDocument.Load(store);
+            project.Root.Add(new XElement("O", new XAttribute("N", "AREA-3"), new XAttribute("C", "ProjectArea"),
+                new XElement("V", new XAttribute("N", "ArAreaSubAreaTitle"), "EMPTY AREA"), new XElement("V", new XAttribute("N", "ArReportGroupTitle"), "PROCESS UNITS"),
+                new XElement("V", new XAttribute("N", "ArAreaType"), "PAD")));
+            project.Save(store);
         }
 
         // --- the window, as a user works it ---

@@ -21,6 +21,7 @@ namespace SpreadsheetApp.Tests
             ":::Centrifugal pump *1 DCP CENTRIF\n" +
             ":::Gear pump *1 DCP GEAR\n" +
             "::Vessels\n" +
+            "  \n" +
             ":::Horizontal drum *1 DHT HORIZ DRUM\n" +
             ":Plant bulks\n" +
             ":::Pipeline *1 PIPELINE SEG - pipeline segment\n" +

@@ -421,9 +421,9 @@ namespace SpreadsheetApp
 
         private void WriteSlotValueToWks(TXlsCellRange rg, String strModel, ref As icAttrs, ref ICObjects icObjects, Dictionary<string, string> m_nAreaCmpMap, int nObjects, int nProgress)
         {
-            object UserTagData = m_Proj;
-            object AttributeEntry = null; 
-            object iDataIndex = Missing.Value, AttributeNames = null, AttributeValues = null, AttributeUnits = null, ParentObject = null;
+            object objProject = m_Proj;
+            object objModel = null; 
+            object objCmpClass = null, objObjectName = null, objClassId = null, ParentObject = null;
 
             int nStartCellRow = 6;
             int nOffsetRows = 0;
@@ -454,8 +454,8 @@ namespace SpreadsheetApp
                     if (icObject == null ||!icObject.IsValid)
                         continue;
                     
-                    AttributeValues = icObject.ObjectName;
-                    AttributeUnits = icObject.ClassId;
+                    objObjectName = icObject.ObjectName;
+                    objClassId = icObject.ClassId;
 
                     icRefTagSlot.Clear();
                     icUserTagSlot.Clear();
@@ -467,14 +467,14 @@ namespace SpreadsheetApp
                     if (bIsInstallation)
                     {
                         ICObject icCmpObject = new ICObject();
-                        AttributeNames = icObjectClassType.icClassProjectComponent;
-                        icCmpObject.Open(ref AttributeValues, ref AttributeNames, ref UserTagData, ref AttributeEntry);
+                        objCmpClass = icObjectClassType.icClassProjectComponent;
+                        icCmpObject.Open(ref objObjectName, ref objCmpClass, ref objProject, ref objModel);
                         icRefTagSlot.Value = icCmpObject[CConstants.FRZ_INST_COLS_NAMES[(int)EInstAttribCols.eParentCompUsertag]];
                         ParentObject = icCmpObject;
                     }
                     else if (bIsAreasModel)
                     {
-                        ParentObject = UserTagData;
+                        ParentObject = objProject;
                         icUserTagSlot.Value = icObject["ArAreaReferenceNumber"];
                         if (icUserTagSlot.IsValid != 0)
                             nRefID = ParseInt32FromString(icUserTagSlot.Value.ToString());
@@ -491,16 +491,16 @@ namespace SpreadsheetApp
                     }
                     else
                     {
-                        ParentObject = UserTagData;
+                        ParentObject = objProject;
                         icUserTagSlot.Value = icObject["__ic__REFERENCE_NUMBER"];
                         if (icUserTagSlot.IsValid != 0)
                             nRefID = ParseInt32FromString(icUserTagSlot.Value.ToString());
                     }
 
-                    if (icObject.Open(ref AttributeValues, ref AttributeUnits, ref ParentObject, ref AttributeEntry) == 0)
+                    if (icObject.Open(ref objObjectName, ref objClassId, ref ParentObject, ref objModel) == 0)
                         continue;
 
-                    if (IsEntrySetClass(AttributeUnits))
+                    if (IsEntrySetClass(objClassId))
                     {
                         WriteBlkEntries(rg, strRefModel, icObject, 
                                             icRefTagSlot, 
@@ -633,8 +633,8 @@ namespace SpreadsheetApp
             int nCol = rg.Left + 2;
             int nRow = rg.Top;
 
-            object UserTagData = null, AttributeEntry = null, AttributeValues = null, AttributeUnits = null;
-            object iDataIndex = Missing.Value, ParentObject = null, AttributeNames = null;
+            object objEntryName = null, objModel = null, objClassId = null;
+            object ParentObject = null;
 
             int EntryObjectCount = icEntries.Count;
             if (EntryObjectCount == 0)
@@ -642,12 +642,12 @@ namespace SpreadsheetApp
 
             foreach (ICObject icEntryObj in icEntries)
             {
-                UserTagData = icEntryObj.Name;
-                AttributeUnits = icEntryObj.ClassId;
+                objEntryName = icEntryObj.Name;
+                objClassId = icEntryObj.ClassId;
 
                 nCurBulk = nCurBulk + 1;
                 m_MainForm.ShowProgress(nProgress, string.Format("Writing sheet: {0} ({1:D}/{2:D})", sSheetName, nCurBulk, nObjects));
-                if (icEntryObj.Open(ref UserTagData, ref AttributeUnits, ref ParentObject, ref AttributeValues) == 0)
+                if (icEntryObj.Open(ref objEntryName, ref objClassId, ref ParentObject, ref objModel) == 0)
                 {
                     continue;
                 }
@@ -885,7 +885,7 @@ namespace SpreadsheetApp
                     }
 
                     int styleCell = 0;
-                    bool b1 = true;
+                    bool bHasStyle = true;
                     switch (icAttr.Required)
                     {
                         case 1:
@@ -902,11 +902,11 @@ namespace SpreadsheetApp
                             styleCell = m_BlueStyle;
                             break;
                         default:
-                            b1 = false;
+                            bHasStyle = false;
                             break;
                     }
 
-                    if (b1)
+                    if (bHasStyle)
                         xl.SetCellFormat(rgAttrVal.Top, rgAttrVal.Left, rgAttrVal.Bottom, rgAttrVal.Right, styleCell);
 
                     if (string.Compare(icAttr.Name, "CpMaterialCurrencyUnit") == 0
@@ -1397,7 +1397,7 @@ namespace SpreadsheetApp
             string strModelName = string.Empty;
             int bValid = 0;
             Boolean bHasUserTag = false;
-            object Data = null, Attributes = null, Cobj = m_Proj;
+            object objModel = null, objObjectName = null, objProject = m_Proj;
             object clAreaClass = icObjectClassType.icClassProjectArea, clClassId = icObjectClassType.icClassProjectComponent;
 
             ICObjects icAreaObjects = new ICObjects();
@@ -1413,7 +1413,7 @@ namespace SpreadsheetApp
 
             foreach (ICObject icAreaObject in icAllAreaObjects)
             {
-                Attributes = icAreaObject.ObjectName;
+                objObjectName = icAreaObject.ObjectName;
 
                 if (m_bImportSelectedAreas)
                 {
@@ -1421,7 +1421,7 @@ namespace SpreadsheetApp
                         continue;
                     icAreaObjects.Add(icAreaObject);
                 }
-                icAreaObject.Open(ref Attributes, ref clAreaClass, ref Cobj, ref Data);
+                icAreaObject.Open(ref objObjectName, ref clAreaClass, ref objProject, ref objModel);
 
                 if (m_bNewOption)
                 {
@@ -1439,8 +1439,8 @@ namespace SpreadsheetApp
 
                         bHasUserTag = false;
                         ICObjects icUserTagObjs = null;
-                        Attributes = icProjCompObject.ObjectName;
-                        icProjCompObject.Open(ref Attributes, ref clClassId, ref ParentArea, ref Data);
+                        objObjectName = icProjCompObject.ObjectName;
+                        icProjCompObject.Open(ref objObjectName, ref clClassId, ref ParentArea, ref objModel);
                         strModelName = (String)icProjCompObject.Model;
 
                         if (strModelName == "BPIPYARD PIPE" || strModelName == "BCIVYARD PIPE")
@@ -1548,10 +1548,10 @@ namespace SpreadsheetApp
 
         private bool GetAsscInstallationBulks(ICObject icParent, ref Dictionary<string, ICObjects> m_nIBDictionary)
         {
-            object ParentObj = null;
-            object AttrName = null;
-            object AttrClass = null;
-            object ObjData = icParent;
+            object objModel = null;
+            object objObjectName = null;
+            object objClassType = null;
+            object objParent = icParent;
             ICObjects icIBObjects;
             String sSheetName = string.Empty;
 
@@ -1559,14 +1559,14 @@ namespace SpreadsheetApp
             foreach (icObjectClassType icBulkObjs in m_nBulkDictionary.Keys)
             {
                 icIBObjects = null;
-                AttrName = icParent.ObjectName;
-                AttrClass = icBulkObjs;
+                objObjectName = icParent.ObjectName;
+                objClassType = icBulkObjs;
                 sSheetName = m_nBulkDictionary[icBulkObjs];
                 ICObject icIBObj = new ICObject();
-                if (icIBObj.Open(ref AttrName, ref AttrClass, ref ObjData, ref ParentObj) == 0)
+                if (icIBObj.Open(ref objObjectName, ref objClassType, ref objParent, ref objModel) == 0)
                     continue;
 
-                if (IsEntrySetClass(AttrClass))
+                if (IsEntrySetClass(objClassType))
                 {
                     ICObjects Entries = (ICObjects)(icIBObj.Entries);
                     if (Entries.Count == 0)
@@ -1594,19 +1594,19 @@ namespace SpreadsheetApp
 
         private void GetModelAttributes(ref Dictionary<String, As> m_nAttrDictionary)
         {
-            object Model = icObjectClassType.icClassProjectComponent;
-            object CIDAreaClass = icObjectClassType.icClassProjectArea;
-            object AttrParentData = m_Proj;
+            object objCmpClass = icObjectClassType.icClassProjectComponent;
+            object objAreaClass = icObjectClassType.icClassProjectArea;
+            object objProject = m_Proj;
             object sDummyArea = "DUMMY AREA", sDummyModel = "DUMMY COMP";
-            object ModAttrName = null;
-            object AreaParentData = null;
+            object objModel = null;
+            object objArea = null;
 
             As icAttrs = null;
             ICObject icTempICObj = new ICObject();
             ICObject icTempAreaObj = new ICObject();
 
             //Get AREAS attributes
-            icTempAreaObj.Create(ref sDummyArea, ref CIDAreaClass, ref AttrParentData, ref ModAttrName);
+            icTempAreaObj.Create(ref sDummyArea, ref objAreaClass, ref objProject, ref objModel);
             icAttrs = ((As)icTempAreaObj.As);
 
             m_nAttrDictionary.Add("AREAS", icAttrs);
@@ -1614,11 +1614,11 @@ namespace SpreadsheetApp
             //Get  component  attributes
             if (m_nModelList.Count() > 0)
             {
-                AreaParentData = icTempAreaObj;
+                objArea = icTempAreaObj;
                 foreach (String strModel in m_nModelList.Keys)
                 {
-                    ModAttrName = strModel;
-                    if (icTempICObj.Create(ref sDummyModel, ref Model, ref AreaParentData, ref ModAttrName) == 0)
+                    objModel = strModel;
+                    if (icTempICObj.Create(ref sDummyModel, ref objCmpClass, ref objArea, ref objModel) == 0)
                         continue;
 
                     icAttrs = ((As)icTempICObj.As);
@@ -1629,25 +1629,25 @@ namespace SpreadsheetApp
                 }
 
                 //Get installation attributes
-                ModAttrName = m_nModelList.First().Key;
+                objModel = m_nModelList.First().Key;
                 if (m_bInstallation)
                 {
-                    if (icTempICObj.Create(ref sDummyModel, ref Model, ref AreaParentData, ref ModAttrName) == 0)
+                    if (icTempICObj.Create(ref sDummyModel, ref objCmpClass, ref objArea, ref objModel) == 0)
                     {
                         icTempAreaObj.Delete();
                         return;
                     }
 
-                    object AttributesParent = icTempICObj;
-                    object AttributesData2 = null;
-                    object AttributesData3 = null;
-                    object AttributesValue = null;
+                    object objCmp = icTempICObj;
+                    object objBulkClass = null;
+                    object objBulkModel = null;
+                    object objBulkName = null;
                     ICObject icDummy = new ICObject();
                     foreach (icObjectClassType BulkClass in m_nBulkDictionary.Keys)
                     {
-                        AttributesData2 = BulkClass;
-                        AttributesValue = m_nBulkDictionary[BulkClass];
-                        icDummy.Create(ref AttributesValue, ref AttributesData2, ref AttributesParent, ref AttributesData3);
+                        objBulkClass = BulkClass;
+                        objBulkName = m_nBulkDictionary[BulkClass];
+                        icDummy.Create(ref objBulkName, ref objBulkClass, ref objCmp, ref objBulkModel);
                         icAttrs = ((As)icDummy.As);
                         m_nAttrDictionary.Add(m_nBulkDictionary[BulkClass], icAttrs);
                         icDummy.Delete();
@@ -1760,7 +1760,6 @@ namespace SpreadsheetApp
         private void xl_Exit(string strFile)
         {
             object Missing = Type.Missing;
-            int iTmp = 0;
             Application xlApp = (Application)m_App;
             Workbook xlWork = (Workbook)m_Wbk;
 
@@ -1805,7 +1804,7 @@ namespace SpreadsheetApp
         {
             try
             {
-                Object Cyt = null, UserName = m_strProject, Password = m_strScenario, Segments = false;
+                Object vLocation = null, vName = m_strProject, vScenario = m_strScenario, vSaveLog = false;
                 Int32 LoginStatus = 0;
                 // Determine if the Icarus registry key exits and then check for the correct current product
                 Microsoft.Win32.RegistryKey IcarusKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\BelneLia\\Aspen Icarus Products\\40.0\\", true);
@@ -1833,8 +1832,8 @@ namespace SpreadsheetApp
                 m_Sys.Initialize();
                 m_Sys.Login("ExampleUser", out LoginStatus);
                 m_Sys.KeyCode = "YOUR-KEY-CODE";
-                Cyt = m_Sys;
-                m_Proj.Open(ref Cyt, ref UserName, ref Password, ref Segments);
+                vLocation = m_Sys;
+                m_Proj.Open(ref vLocation, ref vName, ref vScenario, ref vSaveLog);
                 m_Proj.LoadUnits();
             }
             catch (Exception eX)

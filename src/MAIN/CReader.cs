@@ -92,9 +92,9 @@ namespace SpreadsheetApp
         }
 
        void DisposeDataSet(ref Dictionary<string, DataSet> CurDictionary) {
-            foreach (string nSheetName in CurDictionary.Keys)
+            foreach (string strSheetName in CurDictionary.Keys)
             {
-                CurDictionary[nSheetName].Dispose();
+                CurDictionary[strSheetName].Dispose();
             }
             CurDictionary.Clear();
         }
@@ -128,10 +128,10 @@ namespace SpreadsheetApp
             {
                 if (nHasPermission > 0)
                 {
-                    String nMessage = "The project/scenario from which spreadsheet was created is not the same as the target project/scenario.\n" +
+                    String strMessage = "The project/scenario from which spreadsheet was created is not the same as the target project/scenario.\n" +
                         "Currencies and units of measure in the spreadsheet may not be consistent with the project.\n\n" +
                         "Proceed with import?";
-                    if (MessageBox.Show(m_MainForm, nMessage, "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
+                    if (MessageBox.Show(m_MainForm, strMessage, "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
                     {
                         m_nUserTagDictionary = null;
                         m_nBulkDictionary = null;
@@ -238,9 +238,9 @@ namespace SpreadsheetApp
         /// </summary>
         void DisposeDictionary(ref Dictionary<string, DataSet> m_nDS, ref Dictionary<string, DataSet> m_nInstDS)
         {
-            foreach (string nKey in m_nUserTagDictionary.Keys)
+            foreach (string strKey in m_nUserTagDictionary.Keys)
             {
-                CObject obj = (CObject)m_nUserTagDictionary[nKey];
+                CObject obj = (CObject)m_nUserTagDictionary[strKey];
                 if (obj != null)
                 {
                     obj.Clear();
@@ -324,7 +324,7 @@ namespace SpreadsheetApp
                     }
                     if (useExist)
                     {
-                        bool hn = (string.Compare(strRefUserTag, strUserTag, true) != 0);
+                        bool bNewUserTag = (string.Compare(strRefUserTag, strUserTag, true) != 0);
                         bCreateNew = (string.Compare(strAction, ACTION_MODE[0], true) == 0);
                         bChangeExisting = (string.Compare(strAction, ACTION_MODE[1], true) == 0);
                         bDeleteExisting = (string.Compare(strAction, ACTION_MODE[2], true) == 0);
@@ -332,7 +332,7 @@ namespace SpreadsheetApp
                         if (bChangeExisting) erroraction = "Not changed.";
                         if (bDeleteExisting) erroraction = "Not deleted.";
                         bool bHasError = false;
-                        if (hn)
+                        if (bNewUserTag)
                         {
 
                             if (nAdded > 0 && AddHandleRefresh)
@@ -765,7 +765,7 @@ namespace SpreadsheetApp
 
         void GetExistingAreas(ref Dictionary<string, List<string>> m_nAreaCmpMap)
         {
-            object objKey = null, nVar = null, pvtParameter = null, objClassType = null, objImplCont = null;
+            object objKey = null, nVar = null, objClassType = null, objImplCont = null;
             objImplCont = m_Proj;
             objClassType = BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType.icClassProjectArea;
             object nObjectType = BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType.icClassProjectComponent;
@@ -779,65 +779,65 @@ namespace SpreadsheetApp
             m_nRpGrpDictionary = new Dictionary<string, string>();
                         for (int i = 1; i <= icObjects.Count; i++)
             {
-                ICObject o1 = (ICObject)icObjects.Item(i);
+                ICObject icAreaObject = (ICObject)icObjects.Item(i);
 
-                objKey = o1.ObjectName;
+                objKey = icAreaObject.ObjectName;
                 CAreaObject o = new CAreaObject();
 
-                if (o1.Open(ref objKey, ref objClassType, ref objImplCont, ref nVar) == 0)
+                if (icAreaObject.Open(ref objKey, ref objClassType, ref objImplCont, ref nVar) == 0)
                     continue;
-                theAreaTitle.Value = o1["ArAreaSubAreaTitle"];
+                theAreaTitle.Value = icAreaObject["ArAreaSubAreaTitle"];
                 if (theAreaTitle.Value != null)
                 {
-                    m_nAreaDispMap[theAreaTitle.Value.ToString()] = o1.ObjectName;
-                    o.ObjectName = o1.ObjectName;
+                    m_nAreaDispMap[theAreaTitle.Value.ToString()] = icAreaObject.ObjectName;
+                    o.ObjectName = icAreaObject.ObjectName;
                     o.DisplayName = theAreaTitle.Value.ToString();
                 }
-                theReportGroupTitle.Value = o1["ArReportGroupTitle"];
+                theReportGroupTitle.Value = icAreaObject["ArReportGroupTitle"];
                 if (theReportGroupTitle.Value!= null)
                 {
                     o.ReportGroupName = theReportGroupTitle.Value.ToString();
                 }
-                theReportGroupNumber.Value = o1["ArReportGroupNumber"];
+                theReportGroupNumber.Value = icAreaObject["ArReportGroupNumber"];
                 if (theReportGroupNumber.Value != null)
                 {
                     o.ReportGroupNumber = Convert.ToInt32(theReportGroupNumber.Value.ToString());
                 }
                 if (theReportGroupTitle.Value != null)
                     m_nRpGrpDictionary[(string)theReportGroupTitle.Value] = (string)theReportGroupNumber.Value;
-                theAreaType.Value = o1["ArAreaType"];
+                theAreaType.Value = icAreaObject["ArAreaType"];
                 if (theAreaType.Value != null)
                 {
                     o.AreaType = theAreaType.Value.ToString();
                 }
-                m_AreaDictionary[o1.ObjectName] = o;
-                if (!m_nAreaCmpMap.ContainsKey(o1.ObjectName))
-                    m_nAreaCmpMap.Add(o1.ObjectName, new List<string>());      // an area with no components yet
+                m_AreaDictionary[icAreaObject.ObjectName] = o;
+                if (!m_nAreaCmpMap.ContainsKey(icAreaObject.ObjectName))
+                    m_nAreaCmpMap.Add(icAreaObject.ObjectName, new List<string>());      // an area with no components yet
                 
-                ICObjects icObj = (ICObjects)(o1.ProjectComponents);
+                ICObjects icObj = (ICObjects)(icAreaObject.ProjectComponents);
                 for (int j = 1; j <= icObj.Count; j++)
                 {
-                    ICObject o11 = (ICObject)icObj.Item(j);
-                    object object1 = o1;
+                    ICObject icCmpObject = (ICObject)icObj.Item(j);
+                    object objArea = icAreaObject;
                     List<string> li = null;
-                    objKey = o11.ObjectName;
-                    o11.Open(ref objKey, ref nObjectType, ref object1, ref nVar);
-                    if (m_nAreaCmpMap.ContainsKey(o1.ObjectName))
+                    objKey = icCmpObject.ObjectName;
+                    icCmpObject.Open(ref objKey, ref nObjectType, ref objArea, ref nVar);
+                    if (m_nAreaCmpMap.ContainsKey(icAreaObject.ObjectName))
                     {
-                        m_nAreaCmpMap.TryGetValue(o1.ObjectName, out li);
-                        li.Add(o11.ObjectName);
-                        m_nAreaCmpMap[o1.ObjectName] = li;
+                        m_nAreaCmpMap.TryGetValue(icAreaObject.ObjectName, out li);
+                        li.Add(icCmpObject.ObjectName);
+                        m_nAreaCmpMap[icAreaObject.ObjectName] = li;
                     }
                     else
                     {
                         li = new List<string>();
-                        li.Add(o11.ObjectName);
-                        m_nAreaCmpMap.Add(o1.ObjectName, li);
+                        li.Add(icCmpObject.ObjectName);
+                        m_nAreaCmpMap.Add(icAreaObject.ObjectName, li);
                     }
-                    o11 = null;
+                    icCmpObject = null;
                 }
                 icObj = null;
-                o1 = null;
+                icAreaObject = null;
                 o = null;
             }
 
@@ -871,10 +871,10 @@ namespace SpreadsheetApp
         {
             try
             {
-                object nVar = null, pvtParameter = null, objClassType = null, objImplCont = null;
-                pvtParameter = m_strProject;
-                objClassType = m_strScenario;
-                objImplCont = false;
+                object vLocation = null, vName = null, vScenario = null, vSaveLog = null;
+                vName = m_strProject;
+                vScenario = m_strScenario;
+                vSaveLog = false;
                 int nNumCoID = 0;
                 Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\BelneLia\Aspen Icarus Products\40.0\", true);
                 if (k != null)
@@ -902,8 +902,8 @@ namespace SpreadsheetApp
                 m_Sys.KeyCode = "<KEY_CODE>";
 
 
-                nVar = m_Sys;
-                m_Proj.Open(ref nVar, ref pvtParameter, ref objClassType, ref objImplCont);
+                vLocation = m_Sys;
+                m_Proj.Open(ref vLocation, ref vName, ref vScenario, ref vSaveLog);
                 m_Proj.LoadUnits();
             }
             catch (Exception ex)
@@ -1278,10 +1278,9 @@ namespace SpreadsheetApp
             object nVar = null;
 
             ICObject icAreaObject = new ICObject();
-            string obn = strParentArea;
-            if (m_nAreaCmpMap.ContainsKey(obn))
+            if (m_nAreaCmpMap.ContainsKey(strParentArea))
             {
-                classParentArea = obn;
+                classParentArea = strParentArea;
                 icAreaObject.Open(ref classParentArea, ref classClassType, ref classProj, ref nVar);
             }
             else
@@ -1737,7 +1736,7 @@ namespace SpreadsheetApp
             {
                 
                 string strRngName = string.Empty;
-                string nTableName = string.Empty;
+                string strTableName = string.Empty;
                 GetInstallBulkList();
                 int ItemsProcessed = 0;
                 int nSheetCount = xlsImporter.SheetCount;
@@ -1747,40 +1746,40 @@ namespace SpreadsheetApp
                 {
                     strRngName = string.Empty;
                     xlsImporter.ActiveSheet = n;
-                    nTableName = xlsImporter.SheetName;
-                    if (nTableName == "BPIPYARD PIPE" || nTableName == "BCIVYARD PIPE")
+                    strTableName = xlsImporter.SheetName;
+                    if (strTableName == "BPIPYARD PIPE" || strTableName == "BCIVYARD PIPE")
                     {
-                        m_Err.AddWarning("", nTableName, "", "", "The yard piping component is deprecated. No data will be imported.");
+                        m_Err.AddWarning("", strTableName, "", "", "The yard piping component is deprecated. No data will be imported.");
                         continue;
                     }
                     ItemsProcessed++;
                     nProgress = nProgBarInit + (ItemsProcessed * nProgBarLeft / nSheetCount);
-                    m_MainForm.ShowProgress(nProgress, "Reading sheet " + nTableName);
+                    m_MainForm.ShowProgress(nProgress, "Reading sheet " + strTableName);
                     
-                    RemoveTokens(ref nTableName, ' ');
-                    TXlsNamedRange ng = null; ;
-                    strRngName = "WHOLETABLE" + "?" + nTableName;
+                    RemoveTokens(ref strTableName, ' ');
+                    TXlsNamedRange rgName = null; ;
+                    strRngName = "WHOLETABLE" + "?" + strTableName;
                     try
                     {
-                         ng = xlsImporter.GetNamedRange(strRngName, n);
+                         rgName = xlsImporter.GetNamedRange(strRngName, n);
                     }catch{
                         continue;
                     }
-                    if (ng != null)
+                    if (rgName != null)
                     {
                         DataSet dataSet = new DataSet();
                         DataTable dataTable = dataSet.Tables.Add(xlsImporter.SheetName);
                        
                              dataTable.BeginLoadData();
-                        int nRows = ng.RowCount;
-                        int nCols = ng.ColCount;
-                        for (int i = ng.Top; i <= ng.Bottom; i++)
+                        int nRows = rgName.RowCount;
+                        int nCols = rgName.ColCount;
+                        for (int i = rgName.Top; i <= rgName.Bottom; i++)
                         {
                             DataRow dataRow = dataTable.NewRow();
-                            for (int j = ng.Left; j <= ng.Right; j++)
+                            for (int j = rgName.Left; j <= rgName.Right; j++)
                             {
 
-                                if (i == ng.Top)
+                                if (i == rgName.Top)
                                 {
                                     TRichString temp = xlsImporter.GetStringFromCell(i, j);
                                     dataTable.Columns.Add(temp.Value, typeof(string));
@@ -1791,7 +1790,7 @@ namespace SpreadsheetApp
                                     int format=0;
                                     object oSrc = xlsImporter.GetCellValue(i, j, ref format);
                                     if (oSrc == null)
-                                        dataRow[j - ng.Left] = System.DBNull.Value;
+                                        dataRow[j - rgName.Left] = System.DBNull.Value;
                                     else
                                     {
                                         {
@@ -1804,13 +1803,13 @@ namespace SpreadsheetApp
                                                         
                                                         double temp = (double)oSrc;
 
-                                                        dataRow[j - ng.Left] = temp.ToString();
+                                                        dataRow[j - rgName.Left] = temp.ToString();
 
                                                         break;
                                                     }
 
                                                 default:
-                                                    dataRow[j - ng.Left] = oSrc.ToString();
+                                                    dataRow[j - rgName.Left] = oSrc.ToString();
                                                     break;
 
                                             }
@@ -1818,7 +1817,7 @@ namespace SpreadsheetApp
                                     }
                                 }
                             }
-                            if (i != ng.Top)
+                            if (i != rgName.Top)
                                 dataTable.Rows.Add(dataRow);
                         }
                        

@@ -240,7 +240,7 @@ namespace SpreadsheetApp
         {
             foreach (string strKey in m_nUserTagDictionary.Keys)
             {
-                CObject obj = (CObject)m_nUserTagDictionary[strKey];
+                CObject obj = m_nUserTagDictionary[strKey];
                 if (obj != null)
                 {
                     obj.Clear();
@@ -316,7 +316,7 @@ namespace SpreadsheetApp
                     strUserTag = (string)dr["CpUserTag"];
                     if (string.Compare(strAction, ACTION_MODE[3]) == 0)
                         continue;
-                    if (!Enumerable.Contains((IEnumerable<string>)m_nUserTagDictionary.Keys, strUserTag.Trim()))
+                    if (!Enumerable.Contains(m_nUserTagDictionary.Keys, strUserTag.Trim()))
                     {
                         m_Err.AddError("", strName, "", strUserTag, "User Tag is not associated with any component." +
                             "Installation bulks will not be imported");
@@ -485,7 +485,7 @@ namespace SpreadsheetApp
                     if (dr["ObjectName"] != System.DBNull.Value)
                         strName = (string)dr["ObjectName"];
 
-                    if (Enumerable.Contains((IEnumerable<string>)m_nUserTagDictionary.Keys, strUserTag))
+                    if (Enumerable.Contains(m_nUserTagDictionary.Keys, strUserTag))
                     {
                         m_Err.AddError(strItemDesc, sheetName, "", strUserTag, "Duplicate Usertag found. Component and associated Installation bulks will not be imported.");
                         continue;
@@ -495,11 +495,11 @@ namespace SpreadsheetApp
                         m_Err.AddError(strItemDesc, sheetName, strParentArea, strUserTag, "Parent area has not been specified. Component and associated Installation bulks will not be imported.");
                         continue;
                     }
-                    if (Enumerable.Contains((IEnumerable<string>)m_nAreaDispMap.Keys, strParentArea))
+                    if (Enumerable.Contains(m_nAreaDispMap.Keys, strParentArea))
                         strModelOrArea = m_nAreaDispMap[strParentArea];
                     if ((string.Compare(strModelOrArea, "") == 0) ||
-                        !Enumerable.Contains((IEnumerable<string>)m_nAreaCmpMap.Keys, strModelOrArea) && 
-                        !Enumerable.Contains((IEnumerable<string>)m_nAreaDispMap.Keys, strParentArea))
+                        !Enumerable.Contains(m_nAreaCmpMap.Keys, strModelOrArea) && 
+                        !Enumerable.Contains(m_nAreaDispMap.Keys, strParentArea))
                     {
                         m_Err.AddError(strItemDesc, sheetName, strParentArea, strUserTag, "Area is not specified in Area Spreadsheet. Component and associated Installation bulks will not be imported.");
                         continue;
@@ -619,7 +619,7 @@ namespace SpreadsheetApp
                 else
                 {
 
-                    if (Enumerable.Contains((IEnumerable<string>)m_nAreaDispMap.Keys, strArea))
+                    if (Enumerable.Contains(m_nAreaDispMap.Keys, strArea))
                     {
                         pvtParameter = m_nAreaDispMap[strArea];
                         if (icCompObject.Open(ref pvtParameter, ref objClassType, ref objImplCont, ref nVar) != 0 &&
@@ -675,7 +675,7 @@ namespace SpreadsheetApp
         /// <param name="dr"></param>
         void CreateBlk(string strUserTag, BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType icClassId, DataRow dr)
         {
-            CObject objCmp = (CObject)m_nUserTagDictionary[strUserTag.Trim()];
+            CObject objCmp = m_nUserTagDictionary[strUserTag.Trim()];
             ICObject icBulk = new ICObject();
             string strColName = string.Empty, strRefUserTag = string.Empty;
             object objKey = null;
@@ -714,7 +714,7 @@ namespace SpreadsheetApp
         /// <param name="dr"></param>
         void ChangeBlk(string strUserTag, BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType icClassId, DataRow dr)
         {
-            CObject objCmp = (CObject)m_nUserTagDictionary[strUserTag.Trim()];
+            CObject objCmp = m_nUserTagDictionary[strUserTag.Trim()];
             string strColName = string.Empty, strRefUserTag = string.Empty;
             object objKey = null;
             ICObject icBulk = new ICObject();
@@ -751,7 +751,7 @@ namespace SpreadsheetApp
         /// <param name="dr"></param>
         void DeleteBlk(string strUserTag, BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType icClassId, DataRow dr)
         {
-            CObject objCmp = (CObject)m_nUserTagDictionary[strUserTag.Trim()];
+            CObject objCmp = m_nUserTagDictionary[strUserTag.Trim()];
             string strColName = string.Empty, strRefUserTag = string.Empty;
             object objKey = null;
             ICObject icBulk = new ICObject();
@@ -976,14 +976,14 @@ namespace SpreadsheetApp
                     {
                         string theAreaToChange = null;
                         if (dr["ObjectName"] != System.DBNull.Value) theAreaToChange = (string)dr["ObjectName"];
-                        else if (Enumerable.Contains((IEnumerable<string>)m_nAreaDispMap.Keys, strTempName))
+                        else if (Enumerable.Contains(m_nAreaDispMap.Keys, strTempName))
                             theAreaToChange = m_nAreaDispMap[strTempName];
                         else
                         {
                             m_Err.AddError(strTempName, sheetName, strTempReport, "", "Existing area could not be found to perform \"CHANGE\" action.");
                             continue;
                         }
-                        if (!Enumerable.Contains((IEnumerable<string>)m_AreaDictionary.Keys, theAreaToChange))
+                        if (!Enumerable.Contains(m_AreaDictionary.Keys, theAreaToChange))
                         {
                             m_Err.AddError(strTempName, sheetName, strTempReport, "", "Existing area could not be found to perform \"CHANGE\" action.");
                             continue;
@@ -1240,7 +1240,7 @@ namespace SpreadsheetApp
                 li = new List<string>();
                 numDictionary[strUserTag] = li;
             }
-            li = (List<string>)numDictionary[strUserTag];
+            li = numDictionary[strUserTag];
             if (icClassId != BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType.icClassInstallBulkSetAddition &&
                 li.Contains(strKey)) return false;
             if (icClassId == BelneLia.Interop.AspenIcarus.ICAPICOM.icObjectClassType.icClassInstallBulkSetInstrumentation && li.Count >= 99) return false;
@@ -1578,9 +1578,9 @@ namespace SpreadsheetApp
                         icObject.set_ValueWithConversion(dc.ColumnName, "", aSlot);
                         if (string.Compare(
                             dc.ColumnName,
-                            "ArReportGroupTitle", true) == 0 && Enumerable.Contains((IEnumerable<string>)m_nRpGrpDictionary.Keys, (string)aSlot.Value))
+                            "ArReportGroupTitle", true) == 0 && Enumerable.Contains(m_nRpGrpDictionary.Keys, (string)aSlot.Value))
                         {
-                            aSlot.Value = (string)m_nRpGrpDictionary[(string)aSlot.Value];
+                            aSlot.Value = m_nRpGrpDictionary[(string)aSlot.Value];
                             icObject.set_ValueWithConversion("ArReportGroupNumber", "", aSlot);
                         }
                     }
@@ -1827,7 +1827,7 @@ namespace SpreadsheetApp
                         if (string.Compare(xlsImporter.SheetName, "AREAS", true) == 0)
                             m_nAreaDSDictionary[xlsImporter.SheetName] = dataSet;
                         else
-                            if (Enumerable.Contains((IEnumerable<string>)m_nBulkDictionary.Values, xlsImporter.SheetName))
+                            if (Enumerable.Contains(m_nBulkDictionary.Values, xlsImporter.SheetName))
                             m_InstBlkdsDictionary[xlsImporter.SheetName] = dataSet;
                         else
                             m_dsDictionary[xlsImporter.SheetName] = dataSet;

@@ -267,8 +267,6 @@ namespace SpreadsheetApp
 
             try
             {
-                Project m_Proj = this.m_Proj;
-
                 Dictionary<string, As> m_nAttrDictionary = new Dictionary<string, As>();
                 Dictionary<string, ICObjects> m_nModelDictionary = new Dictionary<string, ICObjects>();
                 Dictionary<string, string> m_nAreaCmpMap = new Dictionary<string, string>();
@@ -430,7 +428,6 @@ namespace SpreadsheetApp
             if (icObjects == null)
                 return;
 
-            XlsFile m_xlFile = this.m_xlFile;
             int StartSheet = m_xlFile.ActiveSheet;
 
             int nRow = rg.Top;
@@ -788,7 +785,6 @@ namespace SpreadsheetApp
         {
             try
             {
-                XlsFile m_xlFile = this.m_xlFile;
                 XlsFile xl = m_xlFile;
                 int StartSheet = m_xlFile.ActiveSheet;
 
@@ -1139,7 +1135,6 @@ namespace SpreadsheetApp
 
         private void WriteDefaultHeaders(TXlsCellRange rg, String strModel, String strModelDescr, int nHeaderRow, int nObjects, Boolean bInstallation)
         {
-            XlsFile m_xlFile = this.m_xlFile;
             int sStartSheet = m_xlFile.ActiveSheet;
 
             int iHeadRow = rg.Top;
@@ -1851,7 +1846,6 @@ namespace SpreadsheetApp
         
         private void CreateActionListName(string strName)
         {
-            XlsFile m_xlFile = this.m_xlFile;
             m_xlFile.ActiveSheetByName = "ScrollData";
             int iWrkSheetIdx = m_xlFile.GetSheetIndex("ScrollData");
             int iCol = 0;
@@ -2023,7 +2017,6 @@ namespace SpreadsheetApp
 
         private void GetScrollList(SOs icScrolls, int nLastCol, ref int nRow)
         {
-            XlsFile m_xlFile = this.m_xlFile;
             m_xlFile.ActiveSheetByName = "ScrollData";
             foreach (SO icScroll in icScrolls)
             {
@@ -2326,7 +2319,6 @@ namespace SpreadsheetApp
             string strHyperLink = string.Empty;
             int iContentRow = 3;
 
-            XlsFile m_xlFile = this.m_xlFile;
 
             int intSheet = m_xlFile.GetSheetIndex("CONTENTS");
             int intAreasSheet = m_xlFile.GetSheetIndex("AREAS");
@@ -2420,7 +2412,6 @@ namespace SpreadsheetApp
 
         private void CreateStyles()
         {
-            XlsFile m_xlFile = this.m_xlFile;
 
             TFlxFont xf = m_xlFile.GetDefaultFontNormalStyle;
             xf.Name = "Calibri";
@@ -2530,7 +2521,6 @@ namespace SpreadsheetApp
         /// <param name="value">Value that needs to be set</param>
         private void SetCellRangeValueFromString(TXlsCellRange range, string value)
         {
-            XlsFile m_xlFile = this.m_xlFile;
             for (int row = range.Top; row <= range.Bottom; row++)
             {
                 for (int col = range.Left; col <= range.Right; col++)

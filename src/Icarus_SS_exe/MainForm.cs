@@ -332,7 +332,7 @@ namespace SpreadsheetApp
                             }
                             else if (nroot < prevnlevel)
                             {
-                                // find the parent based on the label level, then insert into the label niv el
+                                // find the parent based on the label level, then insert into the label level
                                 for (int n = nroot; n < prevnlevel; n++)
                                     treeNode = treeNode.Parent;
 

@@ -122,7 +122,7 @@ namespace SpreadsheetApp
                 return false;
             }
 
-            //2. Read and create DataSets
+            // Read and create DataSets
             int nHasPermission = CheckSourceTargetProject();
             if (nHasPermission != 0)
             {
@@ -423,7 +423,6 @@ namespace SpreadsheetApp
                     icCompObject = null;
                     icSet = null;
                     AddHandleRefresh = false;
-                    nAdded = 0;
                     nAdded = 0;
                 }
                 nDataSet.Dispose();

@@ -207,17 +207,17 @@ namespace SpreadsheetApp.Tests
             Assert.Equal("12.5", Read(after).Get("DCP CENTRIF", "P-101", "CpLiquidFlowRate"));
 
             // a workbook this program did not make
-            string foo = host.File("foo.xlsx");
+            string foreign = host.File("foreign.xlsx");
             using (XLWorkbook book = new XLWorkbook())
             {
-                book.Worksheets.Add("Foo");
-                book.SaveAs(foo);
+                book.Worksheets.Add("Foreign");
+                book.SaveAs(foreign);
             }
-            Assert.Equal(new[] { "Spreadsheet import failed. Check the Errors/Exceptions tab for error messages." }, Import(foo));
+            Assert.Equal(new[] { "Spreadsheet import failed. Check the Errors/Exceptions tab for error messages." }, Import(foreign));
             Assert.Same(Get<TabPage>("tab_Error"), Get<TabControl>("maintabcontrol").SelectedTab);
             ComboBox view = Get<ComboBox>("cb_Error");
             Assert.Equal(0, view.SelectedIndex);
-            Assert.Equal(new[] { other, foo }, File.ReadAllLines(Path.Combine(host.Cache, "SS_App.log"))
+            Assert.Equal(new[] { other, foreign }, File.ReadAllLines(Path.Combine(host.Cache, "SS_App.log"))
                 .Select(l => l.Split('|')).Where(p => p[1] == "Import" && p[2] == "ERROR").Select(p => p[3]));
 
             // the three views, and printing the one shown
